@@ -9,7 +9,6 @@ using Grasshopper;
 
 using Rhino;
 using Rhino.Geometry;
-using Rhino.Collections;
 
 using HIVE.Utilities;
 using HIVE.DefaultParameters;

@@ -9,8 +9,6 @@ using HIVE.CustomObjectClasses;
 using Grasshopper;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
-using Grasshopper.Kernel.Geometry;
-using Grasshopper.Kernel.Geometry.SpatialTrees;
 using HIVE.Templates;
 using HIVE.Utilities;
 
@@ -18,7 +16,6 @@ using Rhino;
 using Rhino.Display;
 using Rhino.Geometry;
 using Rhino.Geometry.Collections;
-using Rhino.NodeInCode;
 
 namespace HIVE.SimulationComponents.Network
 {
@@ -210,7 +207,7 @@ namespace HIVE.SimulationComponents.Network
             // split the network curves at the program locations
             List<Point3d> programsLocations = programs.Select(pc => pc._Location).ToList();
             List<Curve> inputSplitCurves = new List<Curve>(environment._InputNetworkCurves);
-            List<Curve> allSplitCurves = inputSplitCurves.SplitCurvesAtPoints(programsLocations, out List <int> programsNotOnCurveIndex);
+            List<Curve> allSplitCurves = Algorithms.SplitCurvesAtPoints(inputSplitCurves, programsLocations, out List <int> programsNotOnCurveIndex);
 
             if (programsNotOnCurveIndex.Count > 0)
             {
@@ -249,7 +246,7 @@ namespace HIVE.SimulationComponents.Network
             double maxWeight = environment._Sociability;
             double radius = defaults._ProgramSociabilityRadius;
             double decay = defaults._ProgramSociabilityRadius * 0.25;
-            var weights = Algorithms.ComputeCurveWeightsWithRTreeGaussianInverted(environment._InputNetworkCurves, programs, radius: radius, decay:decay , maxWeight:maxWeight, power: 3.0);
+            var weights = Algorithms.ComputeCurveWeightsWithRTreeGaussianInverted(environment._InputNetworkCurves, programs, influenceRadius: radius, baseSigma:decay , sociabilityWeightFactor:maxWeight, smoothingOffset: 3.0);
             if (weights.Count != environment._InputNetworkCurves.Count)
             {
                 _Logger.Log("Compile Network Simulation: Curve Weights Do Not Match Input Lengths. Using Only Lengths for Weights", "DEBUG");

@@ -47,6 +47,7 @@ namespace HIVE.Templates
 
         // Creates an internal instance of the Recorder with properties that are constant only across this component
         internal string _RhinoUnits;
+        internal string _ComponentName;
         internal Recorder _Recorder = new Recorder();
 
 
@@ -82,8 +83,8 @@ namespace HIVE.Templates
         // ******** CONSTRUCTOR ********
 
         public HIVE_ComponentTemplate(string name, string nickname, string description,
-            string category, string subcategory) :
-            base(name, nickname, description, category, subcategory)
+            string category, string subCategory) :
+            base(name, nickname, description, category, subCategory)
         {
 
         }

@@ -2,8 +2,6 @@ using HIVE.DefaultParameters;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 
-using Grasshopper.Kernel.Geometry.SpatialTrees;
-using Rhino.Input;
 using System.Security.Policy;
 using System.Runtime.CompilerServices;
 

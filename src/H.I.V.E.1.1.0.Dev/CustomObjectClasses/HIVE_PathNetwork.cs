@@ -6,9 +6,6 @@ using System.Threading.Tasks;
 
 using Rhino;
 using Rhino.Geometry;
-using Rhino.Input;
-using Rhino.Input.Custom;
-using Rhino.Render;
 
 
 namespace HIVE.CustomObjectClasses

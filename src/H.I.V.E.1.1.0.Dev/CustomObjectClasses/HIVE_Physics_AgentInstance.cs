@@ -5,9 +5,6 @@ using System.Linq;
 
 using Rhino;
 using Rhino.Geometry;
-using Rhino.Input;
-using Rhino.Input.Custom;
-using Rhino.Render;
 
 using HIVE.DefaultParameters;
 using HIVE.Utilities;

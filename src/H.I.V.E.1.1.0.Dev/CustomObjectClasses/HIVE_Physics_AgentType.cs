@@ -4,9 +4,6 @@ using System.Collections.Generic;
 
 using Rhino;
 using Rhino.Geometry;
-using Rhino.Input;
-using Rhino.Input.Custom;
-using Rhino.Render;
 
 using HIVE.DefaultParameters;
 

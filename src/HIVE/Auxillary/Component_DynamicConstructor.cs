@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows.Forms;
 
 using Rhino;
-using Rhino.Collections;
 using Rhino.Geometry;
 
 using Grasshopper;
@@ -15,16 +14,13 @@ using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 using Grasshopper.Kernel.Attributes;
 using Grasshopper.Kernel.Parameters;
-using Grasshopper.Kernel.Special;
 using Grasshopper.GUI;
-using Grasshopper.GUI.Base;
 
 using GH_IO.Serialization;
 
 using HIVE.Templates;
 using HIVE.CustomObjectClasses;
 using HIVE.Utilities;
-using HIVE.Parameters;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
 using System.Reflection;

@@ -8,7 +8,6 @@ using Grasshopper;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using Grasshopper.Kernel.Parameters;
-using Rhino.DocObjects.Custom;
 
 using HIVE.Templates;
 using HIVE.CustomObjectClasses;

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Drawing.Drawing2D;
-using Rhino.DocObjects;
 
 namespace HIVE.CustomObjectClasses
 {

@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Rhino.Geometry.Collections;
-using Rhino.Render;
 
 namespace HIVE.CustomObjectClasses
 {

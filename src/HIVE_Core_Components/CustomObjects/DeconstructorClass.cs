@@ -5,8 +5,8 @@ using Grasshopper;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
-using static HIVE.DefaultParameters;
-using static HIVE.Utilities;
+using HIVE.DefaultParameters;
+using HIVE.Utilities;
 
 namespace HIVE.CustomObjectClasses
 {

@@ -12,7 +12,6 @@ using GH_IO.Serialization;
 
 using Grasshopper;
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Special;
 using Grasshopper.Kernel.Types;
 
 using HIVE.CustomObjectClasses;

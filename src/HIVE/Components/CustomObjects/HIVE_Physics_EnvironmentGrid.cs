@@ -5,9 +5,7 @@ using System.Collections.Generic;
 using System;
 using System.Drawing;
 using HIVE.Utilities;
-using Rhino.DocObjects.Custom;
 using System.Drawing.Drawing2D;
-using GH_IO.Types;
 
 namespace HIVE.CustomObjectClasses
 {

@@ -151,7 +151,7 @@ namespace HIVE.CustomObjectClasses
                 if (agentInstance._Status == "MOVING")
                 {
                     //move the agent
-                    Point3d nextMove = agentInstance.Move(spatialGrid, _Environment, _Programs, _SimulationDefaults);
+                    Vector3d nextMove = agentInstance.Move(spatialGrid, _Environment, _Programs, _SimulationDefaults);
                     agentInstance._CurrentLocation += nextMove;
                     tempMovingAgents.Add(agentInstance._CurrentLocation);
 

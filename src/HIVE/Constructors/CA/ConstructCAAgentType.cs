@@ -3,9 +3,7 @@ using Grasshopper.Kernel.Types;
 using HIVE.CustomObjectClasses;
 using HIVE.DefaultParameters;
 using HIVE.Templates;
-using HIVE.Types;
 using Rhino.Geometry;
-using static HIVE.Types.GH_CA_Types;
 
 namespace HIVE.Constructors.CA
 {

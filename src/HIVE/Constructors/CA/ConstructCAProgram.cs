@@ -5,7 +5,6 @@ using HIVE.DefaultParameters;
 using HIVE.Templates;
 using Rhino.Geometry;
 using System.Drawing;
-using static HIVE.Types.GH_CA_Types;
 
 namespace HIVE.Constructors.CA
 {

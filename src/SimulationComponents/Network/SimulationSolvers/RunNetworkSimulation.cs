@@ -1,7 +1,6 @@
 using System;
 using Rhino;
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Special;
 using Rhino.Geometry;
 using Eto.Forms;
 using HIVE.Templates;
@@ -11,7 +10,6 @@ using HIVE.Properties;
 using System.Collections.Generic;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry.Collections;
-using Grasshopper.Interface.XmlSerialization;
 using Eto.Drawing;
 using Grasshopper.GUI.Canvas;
 using Rhino.Display;

@@ -88,12 +88,12 @@ namespace HIVE.Simulation.CA
         {
             m_attributes = new Button_GUIAttributes
             (
-                component: this,
-                names: new List<string>() { _ModeText, "Visibility Settings" },
-                actions: new List<Action>() { ToggleMode, OpenVisibilitySettings },
+                owner: this,
+                buttonText: new List<string>() { _ModeText, "Visibility Settings" },
+                clickHandle: new List<Action>() { ToggleMode, OpenVisibilitySettings },
                 playAction: PlaySimulation,
-                pauseAction: PauseSimulation,
-                stepAction: StepSimulation
+                pauseButton: PauseSimulation,
+                stepButton: StepSimulation
             );
         }
 
