@@ -10,7 +10,6 @@ using HIVE.UIUX;
 using HIVE.Utilities;
 using Rhino;
 using Rhino.Geometry;
-using Button = Eto.Forms.Button;
 using Image = Eto.Drawing.Image;
 using Point = Eto.Drawing.Point;
 
