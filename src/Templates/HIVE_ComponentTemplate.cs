@@ -214,7 +214,6 @@ namespace HIVE.Templates
                     // 100 is the time in ms to wait before calling the custom expire
                     ghDoc.ScheduleSolution(100, (GH_Document SwitchMode) =>
                     {
-                        _Iteration++;
                         _Step = true;
                         ExpireSolution(false);
                     });
