@@ -162,7 +162,7 @@ namespace Rhino.Geometry
             MeshPoint result = null;
             for (int f = 0; f < _Faces.Count; f++)
             {
-                if (boxDistances[f] > best * best)
+                if (f != nearestBox && boxDistances[f] > best * best)
                 {
                     continue;
                 }
