@@ -56,7 +56,7 @@ namespace HIVE.CustomObjectClasses
             {
                 HIVE_CA_AgentInstance instance = activeAgentInstances[i];
 
-                if (instance._CurrentLocation == instance._Targets.Last())
+                if (instance._Targets.Count == 1 && instance._CurrentLocation == instance._Targets[0])
                 {
                     //agent has reached its final destination
                     inactive.Add(instance);

@@ -223,7 +223,7 @@ namespace HIVE.Simulation.CA
 
             _Logger.Log("Validate Input Data", "DEBUG");
 
-            if (!(_MaxIterations > 0))
+            if (!(TotalIterations > 0))
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Please set at least one iteration");
                 return;
