@@ -22,7 +22,7 @@ namespace HIVE.DefaultParameters
         {
             double scale = HIVE_Units.MetersToModelUnits(units);
             _GridSize = 2.0 * scale;
-            _TargetTolerance = 1.5 * scale;
+            _TargetTolerance = 1.0 * scale;
             _PathOffset = 1.0 * scale;
         }
     }

@@ -196,6 +196,12 @@ namespace HIVE.Simulation.Physics
             }
             else
             {
+                // sample each program's sociability from its domain, as the CA and network compilers do
+                for (int i = 0; i < _program_list.Count; i++)
+                {
+                    _program_list[i]._Sociability = _program_list[i]._SociabilityDomain.ParameterAt(new System.Random(_seed_int + 11 * i).NextDouble());
+                }
+
                 _Logger.Log("Generating Path Network", "DEBUG");
 
                 Dictionary<Point3d, List<Point3d>> _path_network = _environment.GeneratePedestrianPaths(_program_list, _physics_sim_defaults._PathOffset);
@@ -262,7 +268,7 @@ namespace HIVE.Simulation.Physics
                         _agent._LocalTarget = _agent._Path[0];
 
                         //Set Agent Velocity
-                        _agent._CurrentVelocity = new Vector3d(_agent._Path[0].X - _previous_target.X, _agent._Path[0].Y - _previous_target.Y, _agent._Path[0].Z - _previous_target.Z);
+                        _agent._CurrentVelocity = new Vector3d(_agent._Path[0].X - _agent._Gate.X, _agent._Path[0].Y - _agent._Gate.Y, _agent._Path[0].Z - _agent._Gate.Z);
 
                         _agent._CurrentVelocity.Unitize();
 
