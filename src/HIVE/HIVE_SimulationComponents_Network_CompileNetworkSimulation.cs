@@ -280,7 +280,7 @@ namespace HIVE.SimulationComponents.Network
                         Tuple<Point3d, Point3d> pathTuple = new Tuple<Point3d, Point3d>(startPoint, endPoint);
                         //department path is calculated here            
                         var path = pathNetwork.DijkstraShortestPath(startPoint, endPoint);
-                        var pathPoints = path.Select(p => p.Item2).ToList();
+                        var pathPoints = path.Select(p => p.Item2).Prepend(startPoint).ToList();
                         var fullPath = HIVE_Network_Environment.CalculateFullPath(agentInstance, pathPoints);
 
                         for (int st = 0; st < fullPath.Count; st++)

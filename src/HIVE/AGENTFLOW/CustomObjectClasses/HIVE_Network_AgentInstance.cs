@@ -127,7 +127,7 @@ namespace HIVE.CustomObjectClasses
         {
             if (_CurrentBranchIndex < 0 || _CurrentBranchIndex >= _Path.BranchCount)
             {
-                return true;
+                return _Status != "AT_DESTINATION";
             }
 
             bool terminate = false;

@@ -92,6 +92,8 @@ namespace HIVE.CustomObjectClasses
 
                 pathNetwork.AddEdge(newTempStart, newTempEnd, weight);
             }
+            pathNetwork._PathNetworkCurves = pathList;
+            pathNetwork._PathNetworkPoints = pathNetwork._AdjMatrix.Keys.ToList();
 
             return pathNetwork;
         }

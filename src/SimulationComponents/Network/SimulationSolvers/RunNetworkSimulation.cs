@@ -133,7 +133,7 @@ namespace HIVE.SimulationComponents.Network
 
             _Logger.Log("Validating Input Data", "DEBUG");
 
-            if (_MaxIterations < 1)
+            if (_UserDefinedMaxIterations < 1)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Please set at least one iteration");
                 return;
