@@ -53,6 +53,18 @@ namespace HIVE.Tests
             Assert.DoesNotContain(data._SimulationAgentInstances.SelectMany(agent => agent._Footpath), point => blocked.Any(cell => cell._Location == point));
         }
 
+        // A surface ground reaches the environment as a brep and is meshed into the cells of the walk
+        [Fact]
+        public void SurfaceGroundIsMeshedIntoTheCellsOfTheWalk()
+        {
+            var scene = Scene.CA();
+            Scene.Set(scene.Environment, "Ground", new PlaneSurface(Plane.WorldXY, new Interval(0, 10), new Interval(0, 10)));
+            scene.Solve();
+
+            Assert.True(((Mesh)Scene.Output(scene.Compile, "Ground").Single()).Faces.Count > 100);
+            Assert.Matches("^Simulation converged at iteration: \\d+$", (string)Scene.Output(scene.Run, "Remarks").Single());
+        }
+
         // Programs located by a point, a closed curve and a brep raise the sociability of their cells
         [Fact]
         public void ProgramsRaiseTheSociabilityOfTheirCells()

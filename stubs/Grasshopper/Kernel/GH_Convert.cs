@@ -26,6 +26,8 @@ namespace Grasshopper.Kernel
                     return new GH_Brep(brep);
                 case Mesh mesh:
                     return new GH_Mesh(mesh);
+                case Surface surface when !(surface is Extrusion):
+                    return new GH_Surface(Brep.CreateFromSurface(surface));
                 case double number:
                     return new GH_Number(number);
                 case int integer:

@@ -91,6 +91,12 @@ namespace Rhino.Geometry
             return new Brep(mesh);
         }
 
+        // The surface as an open brep, held as the surface's mesh.
+        public static Brep CreateFromSurface(Surface surface)
+        {
+            return CreateFromMesh(Mesh.CreateFromSurface(surface, MeshingParameters.FastRenderMesh), false);
+        }
+
         // A face of the brep per face of the mesh (trimmedTriangles makes no difference to flat faces).
         public static Brep CreateFromMesh(Mesh mesh, bool trimmedTriangles)
         {

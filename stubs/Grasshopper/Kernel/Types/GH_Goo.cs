@@ -82,6 +82,14 @@ namespace Grasshopper.Kernel.Types
         public override string TypeName => "Brep";
     }
 
+    // Grasshopper holds a surface as a brep of one face.
+    public class GH_Surface : GH_Goo<Brep>
+    {
+        public GH_Surface(Brep value) : base(value) { }
+        public override bool IsValid => Value != null && Value.IsValid;
+        public override string TypeName => "Surface";
+    }
+
     public class GH_Mesh : GH_Goo<Mesh>
     {
         public GH_Mesh(Mesh value) : base(value) { }
