@@ -7,6 +7,7 @@ using HIVE.Example;
 using Rhino.Display;
 using Rhino.Geometry;
 using Xunit;
+using static HIVE.Tests.Refusal;
 
 namespace HIVE.Tests
 {
@@ -166,18 +167,6 @@ namespace HIVE.Tests
             Refused(scene, scene.Run, "Run", false, true, "Please set Run to true to activate component functionality", GH_RuntimeMessageLevel.Warning);
         }
 
-        // Sets a bad value: the component gives the message and no output; the good value set back, it works again
-        private static void Refused(Scene scene, GH_Component component, string input, object bad, object good, string message, GH_RuntimeMessageLevel level = GH_RuntimeMessageLevel.Error)
-        {
-            Scene.Set(component, input, bad);
-            scene.Solve();
-            Assert.Equal(new[] { message }, component.RuntimeMessages(level));
-            Assert.Empty(Scene.Output(component, component.Params.Output[0].Name));
-            Scene.Set(component, input, good);
-            scene.Solve();
-            Assert.Empty(component.RuntimeMessages(level));
-            Assert.NotEmpty(Scene.Output(component, component.Params.Output[0].Name));
-        }
 
         // A program that is neither gate nor target, wired to the compiler
         private static void Program(Scene scene, string name, object location)

@@ -9,6 +9,7 @@ using HIVE.Templates;
 using Rhino.Display;
 using Rhino.Geometry;
 using Xunit;
+using static HIVE.Tests.Refusal;
 
 namespace HIVE.Tests
 {
@@ -203,18 +204,6 @@ namespace HIVE.Tests
             Refused(scene, scene.Run, "Run", false, true, "Please set Run to true to activate component functionality", GH_RuntimeMessageLevel.Warning);
         }
 
-        // Sets a bad value: the component gives the message and no output; the good value set back, it works again
-        private static void Refused(Scene scene, GH_Component component, string input, object bad, object good, string message, GH_RuntimeMessageLevel level = GH_RuntimeMessageLevel.Error)
-        {
-            Scene.Set(component, input, bad);
-            scene.Solve();
-            Assert.Equal(new[] { message }, component.RuntimeMessages(level));
-            Assert.Empty(Scene.Output(component, component.Params.Output[0].Name));
-            Scene.Set(component, input, good);
-            scene.Solve();
-            Assert.Empty(component.RuntimeMessages(level));
-            Assert.NotEmpty(Scene.Output(component, component.Params.Output[0].Name));
-        }
 
         // A new agent type with the gates and targets wired, solved
         private static GH_Component Wired(Scene scene, GH_Component gate, GH_Component target)

@@ -1,0 +1,22 @@
+using Grasshopper.Kernel;
+using HIVE.Example;
+using Xunit;
+
+namespace HIVE.Tests
+{
+    internal static class Refusal
+    {
+        // Sets a bad value: the component gives the message and no output; the good value set back, it works again
+        internal static void Refused(Scene scene, GH_Component component, string input, object bad, object good, string message, GH_RuntimeMessageLevel level = GH_RuntimeMessageLevel.Error)
+        {
+            Scene.Set(component, input, bad);
+            scene.Solve();
+            Assert.Equal(new[] { message }, component.RuntimeMessages(level));
+            Assert.Empty(Scene.Output(component, component.Params.Output[0].Name));
+            Scene.Set(component, input, good);
+            scene.Solve();
+            Assert.Empty(component.RuntimeMessages(level));
+            Assert.NotEmpty(Scene.Output(component, component.Params.Output[0].Name));
+        }
+    }
+}
