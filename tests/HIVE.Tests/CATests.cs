@@ -167,7 +167,6 @@ namespace HIVE.Tests
             Refused(scene, scene.Run, "Run", false, true, "Please set Run to true to activate component functionality", GH_RuntimeMessageLevel.Warning);
         }
 
-
         // A program that is neither gate nor target, wired to the compiler
         private static void Program(Scene scene, string name, object location)
         {

@@ -204,7 +204,6 @@ namespace HIVE.Tests
             Refused(scene, scene.Run, "Run", false, true, "Please set Run to true to activate component functionality", GH_RuntimeMessageLevel.Warning);
         }
 
-
         // A new agent type with the gates and targets wired, solved
         private static GH_Component Wired(Scene scene, GH_Component gate, GH_Component target)
         {
