@@ -7,12 +7,18 @@ namespace HIVE.Example
 {
     /// <summary>
     /// The start: builds the named family's scene on a stand-in Grasshopper document, runs it and prints what the
-    /// components say. Like the tests, it starts behind the licence gate: the components are used as a loaded plug-in uses them.
+    /// components say. First it asks the plug-in's loading gate, as Grasshopper does before it creates any component.
     /// </summary>
     internal static class Program
     {
         private static int Main(string[] args)
         {
+            if (new HIVEPriority().PriorityLoad() == GH_LoadingInstruction.Abort)
+            {
+                Console.WriteLine("H.I.V.E. did not load: its end-user licence agreement was not accepted.");
+                return 3;
+            }
+
             Scene scene;
             switch (args.Length > 0 ? args[0].ToLowerInvariant() : "")
             {
