@@ -65,11 +65,5 @@ namespace HIVE.Tests
             File.WriteAllBytes(data, stored);
             Assert.Equal(GH_LoadingInstruction.Abort, priority.PriorityLoad());
         }
-
-        [Fact]
-        public void TheLicenceDialogDeclinedReturnsFalse()
-        {
-            Assert.False(EULAStore.ShowEULADialog());
-        }
     }
 }

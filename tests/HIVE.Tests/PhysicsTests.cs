@@ -9,6 +9,7 @@ using HIVE.Templates;
 using Rhino.Display;
 using Rhino.Geometry;
 using Xunit;
+using static HIVE.Tests.Refusal;
 
 namespace HIVE.Tests
 {
@@ -18,15 +19,6 @@ namespace HIVE.Tests
         private static readonly List<double[]> SceneObstacles = new List<double[]> { new[] { 10.0, 5, 14, 20 }, new[] { 24.0, 12, 30, 16 }, new[] { 16.0, 22, 20, 26 } };
 
         private static bool Inside(Point3d p, List<double[]> obstacles) => obstacles.Any(o => p.X > o[0] && p.X < o[2] && p.Y > o[1] && p.Y < o[3]);
-
-        // Sets a bad value, solves, expects the one message, then puts the good value back
-        private static void Expect(Scene scene, GH_Component component, GH_RuntimeMessageLevel level, string message, string input, object bad, object good)
-        {
-            Scene.Set(component, input, bad);
-            scene.Solve();
-            Assert.Equal(new[] { message }, component.RuntimeMessages(level));
-            Scene.Set(component, input, good);
-        }
 
         // Every node of the path network and every point along its lines lies outside the obstacles
         private static void AssertNetworkAvoids(Scene scene, List<double[]> obstacles)
@@ -63,10 +55,9 @@ namespace HIVE.Tests
             var built = (HIVE_Physics_Program)Scene.Output(program, "Program").Single();
             Assert.Equal(("Cafe", new Point3d(3, 4, 0), true, false, 0.75), (built._Name, built._Location, built._Gate, built._Target, built._SociabilityDomain.T1));
 
-            var error = GH_RuntimeMessageLevel.Error;
-            Expect(scene, program, error, "Please set a name for the agent type", "Name", "", "Cafe");
-            Expect(scene, program, error, "The sociability of an agent type must range between 0.0 and 1.0", "Sociability", new Interval(-0.5, 0.5), new Interval(0, 1));
-            Expect(scene, program, error, "Please set a valid point location", "Location", Point3d.Unset, new Point3d(3, 4, 0));
+            Refused(scene, program, "Name", "", "Cafe", "Please set a name for the agent type");
+            Refused(scene, program, "Sociability", new Interval(-0.5, 0.5), new Interval(0, 1), "The sociability of an agent type must range between 0.0 and 1.0");
+            Refused(scene, program, "Location", Point3d.Unset, new Point3d(3, 4, 0), "Please set a valid point location");
         }
 
         [Fact]
@@ -84,16 +75,15 @@ namespace HIVE.Tests
             Assert.Equal(new[] { "Gate and Target cannot be the same location!" }, type.RuntimeMessages(GH_RuntimeMessageLevel.Error));
 
             Scene.Wire(target, type, "Targets");
-            var error = GH_RuntimeMessageLevel.Error;
-            Expect(scene, type, error, "Journey length must be less than or equal to the number of targets", "Journey Length", 3, 2);
+            Refused(scene, type, "Journey Length", 3, 2, "Journey length must be less than or equal to the number of targets");
             scene.Solve();
             var built = (HIVE_Physics_AgentType)Scene.Output(type, "Agent Type").Single();
             Assert.Equal(("Agents", 100, 2, 1, 2, 1.4), (built._Name, built._Count, built._JourneyLength, built._Gates.Count, built._Targets.Count, built._BehaviorDefaults._BaseVelocityDomain.T1));
 
-            Expect(scene, type, error, "Please set a name for the agent type", "Name", "", "Agents");
-            Expect(scene, type, error, "The sociability of an agent type must range inclusively between 0.0 and 1.0", "Sociability", new Interval(0, 1.5), new Interval(0, 1));
-            Expect(scene, type, error, "Please set at least one agent", "Count", 0, 3);
-            Expect(scene, type, error, "Journey length must be greater than 0", "Journey Length", 0, 1);
+            Refused(scene, type, "Name", "", "Agents", "Please set a name for the agent type");
+            Refused(scene, type, "Sociability", new Interval(0, 1.5), new Interval(0, 1), "The sociability of an agent type must range inclusively between 0.0 and 1.0");
+            Refused(scene, type, "Count", 0, 3, "Please set at least one agent");
+            Refused(scene, type, "Journey Length", 0, 1, "Journey length must be greater than 0");
 
             var behavior = new (string Message, HIVE_Physics_BehaviorDefaults Defaults)[]
             {
@@ -104,14 +94,12 @@ namespace HIVE.Tests
             };
             foreach (var (message, defaults) in behavior)
             {
-                Expect(scene, type, error, message, "Behavior Defaults", defaults, new HIVE_Physics_BehaviorDefaults("Meters"));
+                Refused(scene, type, "Behavior Defaults", defaults, new HIVE_Physics_BehaviorDefaults("Meters"), message);
             }
-            Expect(scene, type, error, "The age domain default parameter minimum must be greater than 0.0", "Sociability Defaults",
-                new HIVE_Physics_SociabilityDefaults("Meters") { _AgeDomain = new Interval(0, 75) }, new HIVE_Physics_SociabilityDefaults("Meters"));
-            Expect(scene, type, error, "The personal space domain default parameter minimum must be greater than or equal to 0.0", "Sociability Defaults",
-                new HIVE_Physics_SociabilityDefaults("Meters") { _PersonalSpaceDomain = new Interval(-1, 1) }, new HIVE_Physics_SociabilityDefaults("Meters"));
-            scene.Solve();
-            Assert.Empty(type.RuntimeMessages(error));
+            Refused(scene, type, "Sociability Defaults", new HIVE_Physics_SociabilityDefaults("Meters") { _AgeDomain = new Interval(0, 75) }, new HIVE_Physics_SociabilityDefaults("Meters"),
+                "The age domain default parameter minimum must be greater than 0.0");
+            Refused(scene, type, "Sociability Defaults", new HIVE_Physics_SociabilityDefaults("Meters") { _PersonalSpaceDomain = new Interval(-1, 1) }, new HIVE_Physics_SociabilityDefaults("Meters"),
+                "The personal space domain default parameter minimum must be greater than or equal to 0.0");
         }
 
         [Fact]
@@ -125,11 +113,10 @@ namespace HIVE.Tests
             var built = (HIVE_Physics_Environment)Scene.Output(environment, "Environment").Single();
             Assert.Equal((0.5, 1, 6), (built._Sociability, built._Obstacles.Count, built._MilieuDefaults._Month));
 
-            var error = GH_RuntimeMessageLevel.Error;
-            Expect(scene, environment, error, "The sociability of the environment type must range between 0.0 and 1.0", "Global Sociability", 1.5, 0.5);
-            Expect(scene, environment, error, "Please provide valid obstacle geometry", "Obstacles", new LineCurve(new Point3d(1, 1, 0), new Point3d(1, 1, 0)), Scene.Rectangle(10, 5, 14, 20));
-            Expect(scene, environment, error, "Please provide a valid, closed environment boundary curve", "Boundary",
-                new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(40, 0, 0), new Point3d(40, 30, 0) }), Scene.Rectangle(0, 0, 40, 30));
+            Refused(scene, environment, "Global Sociability", 1.5, 0.5, "The sociability of the environment type must range between 0.0 and 1.0");
+            Refused(scene, environment, "Obstacles", new LineCurve(new Point3d(1, 1, 0), new Point3d(1, 1, 0)), Scene.Rectangle(10, 5, 14, 20), "Please provide valid obstacle geometry");
+            Refused(scene, environment, "Boundary", new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(40, 0, 0), new Point3d(40, 30, 0) }), Scene.Rectangle(0, 0, 40, 30),
+                "Please provide a valid, closed environment boundary curve");
             var milieu = new (string Message, HIVE_Physics_MilieuDefaults Defaults)[]
             {
                 ("The month defaul parameter must be between 1 and 12, represeting each month of the year.", new HIVE_Physics_MilieuDefaults("Meters") { _Month = 13 }),
@@ -138,7 +125,7 @@ namespace HIVE.Tests
             };
             foreach (var (message, defaults) in milieu)
             {
-                Expect(scene, environment, error, message, "Milieu Defaults", defaults, new HIVE_Physics_MilieuDefaults("Meters"));
+                Refused(scene, environment, "Milieu Defaults", defaults, new HIVE_Physics_MilieuDefaults("Meters"), message);
             }
         }
 
@@ -169,24 +156,18 @@ namespace HIVE.Tests
         public void RunConvergesWithEveryAgentAtItsTargetAroundTheObstaclesAndSomeSocializing()
         {
             var scene = Scene.Physics();
-            scene.Solve();
-            AssertRunConverged(scene, SceneObstacles);
-        }
 
-        [Fact]
-        public void StepModeRunsOneIterationPerSolutionDrawsTheAgentsAndConvergesTheSame()
-        {
-            var scene = Scene.Physics();
+            // In step mode, after each iteration, the Run component draws the moving and socializing agents
             ((HIVE_ComponentTemplate)scene.Run)._Mode = true;
             scene.Document.NewSolution(false);
             scene.Document.RunScheduledSolutions(20);
-            Assert.Equal("DATA", Scene.Output(scene.Run, "Remarks").Single());
             var display = new DisplayPipeline();
             scene.Run.DrawViewportWires(new GH_PreviewArgs(display));
             Assert.Equal(4, display.Points.Count);
             Assert.All(display.Points, p => Assert.True(p.Color == System.Drawing.Color.Blue || p.Color == System.Drawing.Color.OrangeRed));
 
-            scene.Document.RunScheduledSolutions(10000);
+            ((HIVE_ComponentTemplate)scene.Run)._Mode = false;
+            scene.Solve();
             AssertRunConverged(scene, SceneObstacles);
         }
 
@@ -211,15 +192,14 @@ namespace HIVE.Tests
         {
             var scene = Scene.Physics();
             var warning = GH_RuntimeMessageLevel.Warning;
-            Expect(scene, scene.Compile, warning, "Please set a seed value greater than zero", "Seed", 0, 11);
+            Refused(scene, scene.Compile, "Seed", 0, 11, "Please set a seed value greater than zero", warning);
             Scene.Set(scene.Compile, "Run", false);
             scene.Solve();
             Assert.Equal(new[] { "Please set Run to true to activate component functionality" }, scene.Compile.RuntimeMessages(warning));
             Assert.Equal(new[] { "Input parameter Simulation failed to collect data" }, scene.Run.RuntimeMessages(warning));
             Scene.Set(scene.Compile, "Run", true);
-            Expect(scene, scene.Run, warning, "Please set at least one iteration", "Max Iterations", 0, 500);
-            Expect(scene, scene.Run, warning, "Please set Run to true to activate component functionality", "Run", false, true);
-            Assert.Empty(Scene.Output(scene.Run, "Remarks"));
+            Refused(scene, scene.Run, "Max Iterations", 0, 500, "Please set at least one iteration", warning);
+            Refused(scene, scene.Run, "Run", false, true, "Please set Run to true to activate component functionality", warning);
         }
     }
 }

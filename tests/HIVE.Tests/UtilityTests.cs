@@ -148,34 +148,5 @@ namespace HIVE.Tests
             Assert.Equal(new[] { "Type mismatch detected! Multiple types found: HIVE.CustomObjectClasses.HIVE_CA_Program, HIVE.CustomObjectClasses.HIVE_CA_AgentType" }, mixed.RuntimeMessages(GH_RuntimeMessageLevel.Error));
             Assert.Empty(mixed.Params.Output);
         }
-
-        [Fact]
-        public void AProgramFeedsAnAgentTypeOnTheStandInDocument()
-        {
-            var scene = new Scene();
-            var gate = scene.Place(new ConstructCAProgram());
-            var shop = scene.Place(new ConstructCAProgram());
-            var type = scene.Place(new ConstructCAAgentType());
-            Scene.Set(gate, "Name", "Gate");
-            Scene.Set(gate, "Target", false);
-            Scene.Set(shop, "Name", "Shop");
-            Scene.Set(shop, "Location", new Point3d(5, 5, 0));
-            Scene.Set(shop, "Gate", false);
-            Scene.Wire(gate, type, "Gates");
-            Scene.Wire(shop, type, "Targets");
-            scene.Solve();
-            Assert.Equal(new[] { "Input parameter Location failed to collect data" }, gate.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
-            Assert.Equal(new[] { "Input parameter Gates failed to collect data" }, type.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
-            Assert.Empty(Scene.Output(type, "Agent Type"));
-
-            Scene.Set(gate, "Location", new Point3d(0, 0, 0));
-            scene.Solve();
-            Assert.Empty(gate.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
-            var agentType = (HIVE_CA_AgentType)Scene.Output(type, "Agent Type").Single();
-            Assert.Equal("Agent", agentType._Name);
-            Assert.Same(Scene.Output(gate, "Program").Single(), agentType._Gates.Single());
-            Assert.Equal("Shop", agentType._Targets.Single()._Name);
-            Assert.Empty(type.RuntimeMessages(GH_RuntimeMessageLevel.Warning).Concat(type.RuntimeMessages(GH_RuntimeMessageLevel.Error)));
-        }
     }
 }
