@@ -76,7 +76,6 @@ namespace HIVE.Tests
 
             Scene.Wire(target, type, "Targets");
             Refused(scene, type, "Journey Length", 3, 2, "Journey length must be less than or equal to the number of targets");
-            scene.Solve();
             var built = (HIVE_Physics_AgentType)Scene.Output(type, "Agent Type").Single();
             Assert.Equal(("Agents", 100, 2, 1, 2, 1.4), (built._Name, built._Count, built._JourneyLength, built._Gates.Count, built._Targets.Count, built._BehaviorDefaults._BaseVelocityDomain.T1));
 

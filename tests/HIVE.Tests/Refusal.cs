@@ -6,13 +6,13 @@ namespace HIVE.Tests
 {
     internal static class Refusal
     {
-        // Sets a bad value: the component gives the message and no output; the good value set back, it works again
+        // Sets a bad value: the component gives the message and no output at all; the good value set back, it works again
         internal static void Refused(Scene scene, GH_Component component, string input, object bad, object good, string message, GH_RuntimeMessageLevel level = GH_RuntimeMessageLevel.Error)
         {
             Scene.Set(component, input, bad);
             scene.Solve();
             Assert.Equal(new[] { message }, component.RuntimeMessages(level));
-            Assert.Empty(Scene.Output(component, component.Params.Output[0].Name));
+            Assert.All(component.Params.Output, output => Assert.Empty(Scene.Output(component, output.Name)));
             Scene.Set(component, input, good);
             scene.Solve();
             Assert.Empty(component.RuntimeMessages(level));
