@@ -123,8 +123,8 @@ namespace HIVE.CustomObjectClasses
                 Point3d currentForwardNode = GetClosestUnvisitedNode(forwardDistances, forwardVisitedNodes);
                 forwardVisitedNodes.Add(currentForwardNode);
 
-                if (backwardVisitedNodes.Contains(currentForwardNode))
-                    break; // Meet in the middle
+                if (backwardVisitedNodes.Contains(currentForwardNode) || currentForwardNode.Equals(Point3d.Unset))
+                    break; // Meet in the middle, or nothing left to reach
 
                 foreach (Point3d neighbor in GetNeighbors(currentForwardNode))
                 {
@@ -142,8 +142,8 @@ namespace HIVE.CustomObjectClasses
                 Point3d currentBackwardNode = GetClosestUnvisitedNode(backwardDistances, backwardVisitedNodes);
                 backwardVisitedNodes.Add(currentBackwardNode);
 
-                if (forwardVisitedNodes.Contains(currentBackwardNode))
-                    break; // Meet in the middle
+                if (forwardVisitedNodes.Contains(currentBackwardNode) || currentBackwardNode.Equals(Point3d.Unset))
+                    break; // Meet in the middle, or nothing left to reach
 
                 foreach (Point3d neighbor in GetNeighbors(currentBackwardNode))
                 {
@@ -160,13 +160,15 @@ namespace HIVE.CustomObjectClasses
 
             // Combine the paths from forward and backward searches
             var path = new List<Tuple<double, Point3d>>();
-            var commonNode = forwardVisitedNodes.Intersect(backwardVisitedNodes).FirstOrDefault();
+            // the shortest route meets at the node of least combined distance, not always at the first node both searches visited
+            var commonNode = _AdjMatrix.Keys.Where(n => forwardDistances[n] < double.MaxValue && backwardDistances[n] < double.MaxValue)
+                .OrderBy(n => forwardDistances[n] + backwardDistances[n]).DefaultIfEmpty(Point3d.Unset).First();
             if (commonNode != Point3d.Unset)
             {
                 Point3d currentNode = commonNode;
                 while (!currentNode.Equals(Point3d.Unset))
                 {
-                    if (!currentNode.Equals(originPoint))
+                    if (!currentNode.Equals(originPathPt))
                     {
                         path.Add(new Tuple<double, Point3d>(forwardDistances[currentNode], currentNode));
                         currentNode = forwardPreviousNodes[currentNode];
@@ -176,15 +178,12 @@ namespace HIVE.CustomObjectClasses
                 }
                 path.Reverse();
 
-                currentNode = commonNode;
+                // the rest of the route after the meeting node, up to and with the destination, at its distance from the origin
+                currentNode = backwardPreviousNodes[commonNode];
                 while (!currentNode.Equals(Point3d.Unset))
                 {
-                    if (!currentNode.Equals(destPathPt))
-                    {
-                        path.Add(new Tuple<double, Point3d>(backwardDistances[currentNode], currentNode));
-                        currentNode = backwardPreviousNodes[currentNode];
-                    }
-                    else { break; }
+                    path.Add(new Tuple<double, Point3d>(forwardDistances[commonNode] + backwardDistances[commonNode] - backwardDistances[currentNode], currentNode));
+                    currentNode = backwardPreviousNodes[currentNode];
                 }
 
             }
@@ -213,7 +212,7 @@ namespace HIVE.CustomObjectClasses
             {
                 Point3d currentNode = GetClosestUnvisitedNode(distances, visitedNodes);
                 visitedNodes.Add(currentNode);
-                if (currentNode.Equals(destPathPt))
+                if (currentNode.Equals(destPathPt) || currentNode.Equals(Point3d.Unset))
                     break;
 
                 foreach (Point3d neighbor in GetNeighbors(currentNode))
@@ -232,7 +231,7 @@ namespace HIVE.CustomObjectClasses
             Point3d current = destPathPt;
             while (!current.Equals(Point3d.Unset))
             {
-                if (!current.Equals(originPoint))
+                if (!current.Equals(originPathPt))
                 {
                     path.Add(new Tuple<double, Point3d>(distances[current], current));
                     current = previousNodes[current];
@@ -338,8 +337,12 @@ namespace HIVE.CustomObjectClasses
                 {
                     normalizedWeight = 0.1;
                 }
-                _EdgeWeights[edgeKey] = Math.Max(influenceFactor, normalizedWeight);
+                lock (_EdgeWeights)
+                {
+                    _EdgeWeights[edgeKey] = Math.Max(influenceFactor, normalizedWeight);
+                }
             });
+            rtree.Dispose();
         }
 
         internal double GetEdgeWeight(Point3d startPt, Point3d endPt)
@@ -370,7 +373,7 @@ namespace HIVE.CustomObjectClasses
 
         private Point3d GetClosestUnvisitedNode(Dictionary<Point3d, double> distances, HashSet<Point3d> visited)
         {
-            Point3d closestNode = new Point3d();
+            Point3d closestNode = Point3d.Unset; // unset when no unvisited node can be reached
             double minDistance = double.MaxValue;
             foreach (var node in distances.Keys)
             {

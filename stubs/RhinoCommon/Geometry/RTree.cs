@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace Rhino.Geometry
 {
-    public class RTree
+    public class RTree : IDisposable
     {
         private readonly List<(BoundingBox Box, int Id)> _Items = new List<(BoundingBox Box, int Id)>();
 
@@ -26,6 +26,9 @@ namespace Rhino.Geometry
                 }
             }
         }
+
+        // Lets go of what was inserted.
+        public void Dispose() => _Items.Clear();
 
         // For each needle, the indices of the hay points within limitDistance of it, nearest first.
         public static IEnumerable<int[]> Point3dClosestPoints(IEnumerable<Point3d> hayPoints, IEnumerable<Point3d> needlePts, double limitDistance)
