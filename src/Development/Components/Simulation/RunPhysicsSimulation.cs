@@ -255,8 +255,7 @@ namespace HIVE.Simulation.Physics
                         _Iteration++;
                         _Step = false;
 
-                        if (_ActiveAgentInstances.Count == 0)
-                            _ActiveAgents = false;
+                        _ActiveAgents = _ActiveAgentInstances.Count != 0; // agents that start later make it active again
 
                         GH_Document document = OnPingDocument();
                         if (document != null)
@@ -303,10 +302,7 @@ namespace HIVE.Simulation.Physics
                         _Logger.Log($"Iteration: {_Iteration} - Complete", "DEBUG");
                         _Iteration++;
 
-                        if (_ActiveAgentInstances.Count == 0)
-                        {
-                            _ActiveAgents = false;
-                        }
+                        _ActiveAgents = _ActiveAgentInstances.Count != 0; // agents that start later make it active again
 
                         if (!_ActiveAgents && !_AgentsLeft)
                         {

@@ -230,7 +230,7 @@ namespace HIVE.SimulationComponents.Network
                             _Iteration++;
                             _Step = false;
 
-                            if (_ActiveAgentInstances.Count == 0) { _ActiveAgents = false; }
+                            _ActiveAgents = _ActiveAgentInstances.Count != 0; // agents that start later make it active again
                             var _Document = OnPingDocument();
                             if (_Document != null) { _Document.ScheduleSolution(_Simulation._SimulationDefaults._IterationWaitTime, IterateSimulation => { ExpireSolution(false); }); }
                             else { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "GH Document Not Identified"); return; }
@@ -285,7 +285,7 @@ namespace HIVE.SimulationComponents.Network
                             _Logger.Log($"Iteration: {_Iteration} - Complete", "DEBUG");
 
                             _Iteration++;
-                            if (_ActiveAgentInstances.Count == 0) { _ActiveAgents = false; }
+                            _ActiveAgents = _ActiveAgentInstances.Count != 0; // agents that start later make it active again
                             if (!_ActiveAgents && !_AgentsLeft) { break; }
                         }
 

@@ -330,7 +330,7 @@ namespace HIVE.Simulation.CA
                         _Logger.Log("Iteration: " + _Iteration + " - Complete", "DEBUG");
                         _Iteration++;
                         _Step = false;
-                        if(_ActiveAgentInstances.Count == 0) _ActiveAgents = false;
+                        _ActiveAgents = _ActiveAgentInstances.Count != 0; // agents that start later make it active again
 
                         //schedule next solve
                         GH_Document GrasshopperDocument = OnPingDocument();
@@ -407,10 +407,7 @@ namespace HIVE.Simulation.CA
                         _Logger.Log("Iteration: " + _Iteration + " - Complete", "DEBUG");
                         _Iteration++;
 
-                        if(_ActiveAgentInstances.Count == 0)
-                        {
-                            _ActiveAgents = false;
-                        }
+                        _ActiveAgents = _ActiveAgentInstances.Count != 0; // agents that start later make it active again
 
                         if(!_ActiveAgents && !_AgentsLeft)
                         {
