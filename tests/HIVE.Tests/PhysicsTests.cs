@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Grasshopper.Kernel;
@@ -6,6 +7,7 @@ using HIVE.CustomObjectClasses;
 using HIVE.DefaultParameters;
 using HIVE.Example;
 using HIVE.Templates;
+using HIVE.Utilities;
 using Rhino.Display;
 using Rhino.Geometry;
 using Xunit;
@@ -168,6 +170,60 @@ namespace HIVE.Tests
             ((HIVE_ComponentTemplate)scene.Run)._Mode = false;
             scene.Solve();
             AssertRunConverged(scene, SceneObstacles);
+        }
+
+        // An agent that leaves after every earlier one has finished still reaches its last target before the run converges
+        [Fact]
+        public void RunWaitsForAgentsLeavingAfterTheOthersFinished()
+        {
+            var scene = Scene.Physics();
+            Scene.Set(scene.Compile, "Simulation Defaults", new HIVE_Physics_SimulationDefaults("Meters") { _NewAgentsDelayTime = 60 });
+            Scene.Set(scene.Run, "Max Iterations", 1000);
+            scene.Solve();
+            var results = (HIVE_Physics_SimulationData)Scene.Output(scene.Run, "Simulation Results").Single();
+            Assert.Equal($"Simulation converged at iteration: {results._TotalIterations}", Scene.Output(scene.Run, "Remarks").Single());
+            Assert.All(results._SimulationAgentInstances, a => Assert.True(a._CurrentLocation.DistanceTo(a._Targets.Last()) <= 1.5));
+        }
+
+        // Targets in a courtyard walled in on every side cannot be reached along the path network: the agents are routed straight to them
+        [Fact]
+        public void TargetsOutOfReachOfThePathNetworkAreRoutedStraightTo()
+        {
+            var scene = Scene.Physics();
+            Scene.Set(scene.Environment, "Obstacles", Scene.Rectangle(28, 18, 38, 19), Scene.Rectangle(28, 27, 38, 28), Scene.Rectangle(28, 18, 29, 28), Scene.Rectangle(37, 18, 38, 28));
+            Scene.Set(scene.FarTarget, "Location", new Point3d(35, 25, 0));
+            Scene.Set(scene.SideTarget, "Location", new Point3d(31, 21, 0));
+            Scene.Set(scene.Run, "Run", false);
+            scene.Solve();
+            Assert.Empty(scene.Compile.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+            var agents = Scene.Output(scene.Compile, "Agent Instances").Cast<HIVE_Physics_AgentInstance>().ToList();
+            Assert.Equal(8, agents.Count);
+            Assert.All(agents, agent => Assert.Equal(agent._Targets[0], agent._Path[0]));
+        }
+
+        // An agent that reached its target leaves the neighbourhood of the agents still walking
+        [Fact]
+        public void AgentAtItsTargetIsNoLongerANeighbour()
+        {
+            var simulation = new HIVE_Physics_Simulation(null, null, null, null, 1, new HIVE_Physics_SimulationDefaults("Meters"));
+            var arrived = new HIVE_Physics_AgentInstance { _CurrentLocation = new Point3d(5, 5, 0), _Path = { new Point3d(5, 5, 0) } };
+            var walking = new HIVE_Physics_AgentInstance { _CurrentLocation = new Point3d(7, 5, 0), _Path = { new Point3d(20, 5, 0) }, _PersonalSpace = 3 };
+            var active = new List<HIVE_Physics_AgentInstance> { arrived, walking };
+            SpatialHash3D grid = simulation.CheckForTermination(active);
+            Assert.Equal(new[] { walking }, active);
+            Assert.Empty(walking.CalculateCloseAgentInstances(grid));
+        }
+
+        // The random noise of a step points every way, not only towards positive x and y
+        [Fact]
+        public void RandomNoisePointsEveryWay()
+        {
+            var environment = new HIVE_Physics_Environment { _ObstaclesRTree = new RTree(), _ProgramRTree = new RTree() };
+            var agent = new HIVE_Physics_AgentInstance { _AgentRandom = new Random(1), _BaseVelocity = 1, _PersonalSpace = 1, _Age = 30, _Mass = 70, _Height = 170 };
+            var defaults = new HIVE_Physics_SimulationDefaults("Meters") { _RandomNoiseInfluence = 1 };
+            var steps = Enumerable.Range(0, 40).Select(i => agent.Move(new SpatialHash3D(2), environment, new List<HIVE_Physics_Program>(), defaults)).ToList();
+            Assert.Contains(steps, step => step.X < 0);
+            Assert.Contains(steps, step => step.Y < 0);
         }
 
         [Fact]

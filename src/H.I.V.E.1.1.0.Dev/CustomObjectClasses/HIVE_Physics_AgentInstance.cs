@@ -181,10 +181,10 @@ namespace HIVE.CustomObjectClasses
             // Apply Forces
             Vector3d force = drivingForce + socialRepulsionVector + obstacleRepulsionVector + programAttractionVector + randomNoise;
 
-            Point3d nextLocation = _CurrentLocation + force;
-
             var ageMassHeightWeighting = Algorithms.GetAgeMassHeightWeighting(_Age, _Mass, _Height, defaults._AgeInfluence, defaults._MassInfluence, defaults._HeightInfluence);
             force *= ageMassHeightWeighting;
+
+            Point3d nextLocation = _CurrentLocation + force;
 
             bool forceAllowed = true;
             for (int i = 0; i < candidateIndices.Count; i++)
@@ -232,7 +232,7 @@ namespace HIVE.CustomObjectClasses
                 HIVE_Physics_AgentInstance agent = closePedestrians[i];
 
                 // Evaluate Age Difference
-                if (Math.Abs(_Age - agent._Age) < 20 && _AgentRandom.NextDouble() < defaults._AgeInfluence)
+                if (Math.Abs(_Age - agent._Age) >= 20 && _AgentRandom.NextDouble() < defaults._AgeInfluence)
                 {
                     continue;
                 }
@@ -364,8 +364,8 @@ namespace HIVE.CustomObjectClasses
         private Vector3d CalculateRandomNoiseVector(HIVE_Physics_SimulationDefaults defaults)
         {
             // Random Noise Force
-            double noiseX = this._AgentRandom.NextDouble();
-            double noiseY = this._AgentRandom.NextDouble();
+            double noiseX = this._AgentRandom.NextDouble() * 2 - 1;
+            double noiseY = this._AgentRandom.NextDouble() * 2 - 1;
             Vector3d randomNoise = new Vector3d(noiseX, noiseY, 0);
             randomNoise.Unitize();
             randomNoise *= this._BaseVelocity * defaults._RandomNoiseInfluence;

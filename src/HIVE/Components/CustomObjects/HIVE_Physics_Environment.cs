@@ -101,7 +101,7 @@ namespace HIVE.CustomObjectClasses
                         tempPathOffset = pathOffset;
                     }
 
-                    Curve[] tempOffsetObstacles = _Obstacles[i].Offset(centroid, Vector3d.ZAxis, tempPathOffset, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, CurveOffsetCornerStyle.Sharp);
+                    Curve[] tempOffsetObstacles = _Obstacles[i].Offset(centroid, Vector3d.ZAxis, tempPathOffset, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, CurveOffsetCornerStyle.Sharp) ?? new Curve[0];
 
                     for (int j = 0; j < tempOffsetObstacles.Length; j++)
                     {
@@ -209,8 +209,8 @@ namespace HIVE.CustomObjectClasses
             double minY = boundingBox.Min.Y;
             double maxY = boundingBox.Max.Y;
 
-            int rows = (int)Math.Floor((maxX - minX) / _GridSize);
-            int cols = (int)Math.Floor((maxY - minY) / _GridSize);
+            int rows = (int)Math.Ceiling((maxX - minX) / _GridSize);
+            int cols = (int)Math.Ceiling((maxY - minY) / _GridSize);
 
             _SpatialGridOrigin = new Point3d(minX, minY, 0);
             Dictionary<Tuple<int, int>, GridCellClass> spatialGrid = new Dictionary<Tuple<int, int>, GridCellClass>();
@@ -219,7 +219,7 @@ namespace HIVE.CustomObjectClasses
             {
                 for (int x = 0; x < rows; x++)
                 {
-                    Tuple<int, int> gridLocation = new Tuple<int, int>(y, x);
+                    Tuple<int, int> gridLocation = new Tuple<int, int>(x, y);
                     double gridLocationX = minX + x * _GridSize;
                     double gridLocationY = minY + y * _GridSize;
                     Point3d location = new Point3d(gridLocationX, gridLocationY, 0);
@@ -239,7 +239,8 @@ namespace HIVE.CustomObjectClasses
 
             if (agentInstance._GridLocation != newGridLocation)
             {
-                _SpatialGrid[agentInstance._GridLocation]._Agents.Remove(agentInstance);
+                if (_SpatialGrid.ContainsKey(agentInstance._GridLocation)) // an agent not yet placed has no cell to leave
+                    _SpatialGrid[agentInstance._GridLocation]._Agents.Remove(agentInstance);
 
                 agentInstance._GridLocation = newGridLocation;
                 _SpatialGrid[newGridLocation]._Agents.Add(agentInstance);

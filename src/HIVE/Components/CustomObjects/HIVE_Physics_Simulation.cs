@@ -79,9 +79,8 @@ namespace HIVE.CustomObjectClasses
                 else
                 {
                     agent._ActiveTime++;
+                    spatialGrid.Insert(agent);
                 }
-
-                spatialGrid.Insert(agent);
             }
 
             return spatialGrid;

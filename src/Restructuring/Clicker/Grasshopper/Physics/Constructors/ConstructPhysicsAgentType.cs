@@ -143,7 +143,7 @@ namespace HIVE.Constructors.Physics
             else if (_behaviorDefaults._MassDomain.Min <= 0) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The mass domain default parameter minimum must be greater than 0.0"); } // Check if _Mass is valid
             else if (_behaviorDefaults._HeightDomain.Min <= 0) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The height domain default parameter minimum must be greater than 0.0"); } // Check if _Height is valid
             else if (_behaviorDefaults._BaseVelocityDomain.Min <= 0) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The base velocity domain default parameter minimum must be greater than 0.0"); } // Check if _BaseVelocity is valid
-            else if (_behaviorDefaults._FitnessDomain.Min < 0) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The fitness default parameter must range inclusively between 0.0 and 1.0"); } // Check if _Fitness is valid
+            else if (_behaviorDefaults._FitnessDomain.Min < 0 || _behaviorDefaults._FitnessDomain.Max > 1) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The fitness default parameter must range inclusively between 0.0 and 1.0"); } // Check if _Fitness is valid
             else if (_socialDefaults._AgeDomain.Min <= 0) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The age domain default parameter minimum must be greater than 0.0"); } // Check if _Age is valid
             else if (_socialDefaults._PersonalSpaceDomain.Min < 0) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The personal space domain default parameter minimum must be greater than or equal to 0.0"); } // Check if _PersonalSpace is valid
             else
