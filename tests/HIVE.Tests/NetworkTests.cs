@@ -102,6 +102,36 @@ namespace HIVE.Tests
             Assert.Equal(8, gateToCrossing.Count);
             Assert.All(gateToCrossing, drawn => Assert.NotEqual(unwalked, drawn.Color));
             Assert.Contains(pipeline.Curves, drawn => !walked.Any(point => OnCurve(drawn.Curve, point)));
+
+            // the run counts and colours its own copy: the compiled simulation's curves are left as they were
+            var compiled = (HIVE_Network_Simulation)Scene.Output(scene.Compile, "Simulation").Single();
+            Assert.All(compiled._Environment._CurveList, curve => Assert.Equal((0, unwalked), (curve._AgentCount, curve._Color)));
+        }
+
+        // An agent that leaves after every earlier one has finished still completes its journey before the run converges
+        [Fact]
+        public void RunWaitsForAgentsLeavingAfterTheOthersFinished()
+        {
+            var scene = Scene.Network();
+            Scene.Set(scene.Compile, "Seed", 4);
+            Scene.Set(scene.Compile, "Simulation Defaults", new HIVE_Network_SimulationDefaults("Meters") { _NewAgentsDelayTime = 55 });
+            Scene.Set(scene.Run, "Max Iterations", 1000);
+            scene.Solve();
+            Assert.Matches("^Simulation converged at iteration: \\d+$", (string)Scene.Output(scene.Run, "Remarks").Single());
+            var data = (HIVE_Network_SimulationData)Scene.Output(scene.Run, "Simulation Results").Single();
+            Assert.All(data._SimulationAgentInstances, agent => Assert.Equal("JOURNEY COMPLETE", agent._Status));
+        }
+
+        // Two agents on the same spot are each other's neighbours, and neither is its own
+        [Fact]
+        public void AgentsOnTheSameSpotAreNeighboursButNotTheirOwn()
+        {
+            var spot = new Point3d(3, 5, 0);
+            var first = new HIVE_Network_AgentInstance { _CurrentLocation = spot, _PersonalSpace = 1 };
+            var second = new HIVE_Network_AgentInstance { _CurrentLocation = spot, _PersonalSpace = 1 };
+            var active = new List<HIVE_Network_AgentInstance> { first, second };
+            Assert.Equal(new[] { first }, second.CalculateCloseAgentInstances(active, new List<Point3d> { spot, spot }));
+            Assert.Equal(new[] { second }, first.CalculateCloseAgentInstances(active, new List<Point3d> { spot, spot }));
         }
 
         [Fact]

@@ -148,9 +148,10 @@ namespace HIVE.CustomObjectClasses
             int[][] closestPointResults = (RTree.Point3dClosestPoints(pedestrianLocationsList, new List<Point3d> { _CurrentLocation }, _PersonalSpace)).ToArray();
             List<HIVE_Network_AgentInstance> closeAgents = new List<HIVE_Network_AgentInstance>();
 
-            for (int i = 1; i < closestPointResults[0].Length; i++)
+            for (int i = 0; i < closestPointResults[0].Length; i++)
             {
-                closeAgents.Add(activePedestrians[closestPointResults[0][i]]);
+                if (activePedestrians[closestPointResults[0][i]] != this) // the agent itself is among the results, not always first
+                    closeAgents.Add(activePedestrians[closestPointResults[0][i]]);
             }
 
             return closeAgents;

@@ -161,7 +161,7 @@ namespace HIVE.CustomObjectClasses
 
                     if (parameters != null && parameters.Length > 0)
                     {
-                        List<Curve> segments = inputCurve.Split(parameters).ToList();
+                        List<Curve> segments = inputCurve.Split(parameters)?.ToList();
                         if (segments != null)
                         {
                             if (segments.Count != 0)

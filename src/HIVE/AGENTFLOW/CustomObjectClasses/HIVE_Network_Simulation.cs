@@ -331,7 +331,7 @@ namespace HIVE.CustomObjectClasses
                 _InputNetworkCurves = new List<Curve>(this._Environment._InputNetworkCurves),
                 _DiscretizedNetworkCurves = new List<Curve>(this._Environment._DiscretizedNetworkCurves),
                 _MilieuDefaults = this._Environment._MilieuDefaults,
-                _CurveList = new List<HIVE_Network_Curve>(this._Environment._CurveList),
+                _CurveList = this._Environment._CurveList.Select(c => new HIVE_Network_Curve(c._Curve, c._AgentCount, c._Color)).ToList(),
                 _BoundingBox = new BoundingBox(this._Environment._BoundingBox.GetCorners())
             };
             foreach(var item in environment._CurveList)
