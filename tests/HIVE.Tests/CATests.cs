@@ -3,6 +3,7 @@ using System.Linq;
 using Grasshopper.Kernel;
 using HIVE.Constructors.CA;
 using HIVE.CustomObjectClasses;
+using HIVE.DefaultParameters;
 using HIVE.Example;
 using Rhino.Display;
 using Rhino.Geometry;
@@ -165,6 +166,32 @@ namespace HIVE.Tests
 
             Refused(scene, scene.Run, "Max Iterations", 0, 500, "Please set at least one iteration", GH_RuntimeMessageLevel.Warning);
             Refused(scene, scene.Run, "Run", false, true, "Please set Run to true to activate component functionality", GH_RuntimeMessageLevel.Warning);
+        }
+
+        // An agent that leaves after every earlier one has finished still walks to its last target before the run converges
+        [Fact]
+        public void RunWaitsForAgentsLeavingAfterTheOthersFinished()
+        {
+            var scene = Scene.CA();
+            Scene.Set(scene.Compile, "Seed", 2);
+            Scene.Set(scene.Compile, "Simulation Defaults", new HIVE_CA_SimulationDefaults("Meters") { _NewAgentsDelayTime = 24 });
+            scene.Solve();
+            Walked(scene);
+        }
+
+        // Where age weighs fully, agents of about the same age still socialize
+        [Fact]
+        public void AgentsOfAboutTheSameAgeSocializeWhereAgeWeighsFully()
+        {
+            var scene = Scene.CA();
+            Scene.Set(scene.Environment, "Global Sociability", 1.0);
+            Scene.Set(scene.Compile, "Simulation Defaults", new HIVE_CA_SimulationDefaults("Meters") { _AgeInfluence = 1 });
+            foreach (var type in scene.AgentTypes)
+            {
+                Scene.Set(type, "Sociability Defaults", new HIVE_CA_SociabilityDefaults("Meters") { _AgeDomain = new Interval(30, 31) });
+            }
+            scene.Solve();
+            Assert.True(Walked(scene)._TotalSocialInteractions > 0);
         }
 
         // A program that is neither gate nor target, wired to the compiler

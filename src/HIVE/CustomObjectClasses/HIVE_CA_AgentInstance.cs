@@ -142,7 +142,7 @@ namespace HIVE.CustomObjectClasses
                 }
 
                 // Evaluate Age Difference
-                if (Math.Abs(_Age - agent._Age) < 20 && _AgentRandom.NextDouble() < defaults._AgeInfluence)
+                if (Math.Abs(_Age - agent._Age) >= 20 && _AgentRandom.NextDouble() < defaults._AgeInfluence)
                 {
                     continue;
                 }

@@ -44,7 +44,8 @@ namespace HIVE.CustomObjectClasses
                     break;
                 case Brep groundBrep:
                     MeshingParameters meshParams = MeshingParameters.FastRenderMesh;
-                    _Ground = Mesh.CreateFromBrep(groundBrep, meshParams)[0];
+                    _Ground = new Mesh(); // one mesh per brep face, joined
+                    _Ground.Append(Mesh.CreateFromBrep(groundBrep, meshParams));
                     break;
                 case SubD groundSubD:
                     _Ground = Mesh.CreateFromSubD(groundSubD, 1);
@@ -243,7 +244,8 @@ namespace HIVE.CustomObjectClasses
 					break;
 				case Brep groundBrep:
 					MeshingParameters meshParams = MeshingParameters.FastRenderMesh;
-					_Ground = Mesh.CreateFromBrep(groundBrep, meshParams)[0];
+					_Ground = new Mesh(); // one mesh per brep face, joined
+					_Ground.Append(Mesh.CreateFromBrep(groundBrep, meshParams));
 					break;
 				case SubD groundSubD:
 					_Ground = Mesh.CreateFromSubD(groundSubD, 1);

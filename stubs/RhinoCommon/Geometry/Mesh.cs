@@ -85,6 +85,23 @@ namespace Rhino.Geometry
             return copy;
         }
 
+        // Adds the meshes' vertices and faces, with their normals and colours, to this mesh.
+        public void Append(IEnumerable<Mesh> meshes)
+        {
+            foreach (Mesh mesh in meshes)
+            {
+                int offset = _Vertices.Count;
+                _Vertices._Points.AddRange(mesh._Vertices._Points);
+                foreach (MeshFace face in mesh._Faces)
+                {
+                    _Faces.AddFace(face.A + offset, face.B + offset, face.C + offset, face.D + offset);
+                }
+                _FaceNormals._Normals.AddRange(mesh._FaceNormals._Normals);
+                _Normals._Normals.AddRange(mesh._Normals._Normals);
+                _VertexColors._Colors.AddRange(mesh._VertexColors._Colors);
+            }
+        }
+
         // Removes the faces on missing vertices and the vertices no face uses, renumbering the rest.
         public bool Compact()
         {
