@@ -346,8 +346,8 @@ namespace HIVE.Utilities
             double eveningPeak = amplitude * Math.Exp(-Math.Pow((hour - 17.5) / 1.5, 2)); // Evening peak at 5:30 PM
             double rawWeighting = morningPeak + eveningPeak;
 
-            // Scale by the combined amplitude of both peaks
-            double maxWeighting = 2 * amplitude; // Sum of the two peak amplitudes
+            // Scale by the amplitude of one peak: the two peaks lie too far apart to add up
+            double maxWeighting = amplitude;
             double normalizedWeighting = rawWeighting / maxWeighting;
             return normalizedWeighting;
         }

@@ -53,7 +53,7 @@ namespace HIVE.Utilities
             foreach (Mesh mesh in meshes)
             {
                 if (mesh == null) continue;
-                foreach (Polyline outline in mesh.GetOutlines(Plane.WorldXY))
+                foreach (Polyline outline in mesh.GetOutlines(Plane.WorldXY) ?? new Polyline[0])
                 {
                     double extent = new BoundingBox(outline).Diagonal.Length;
                     if (extent > largestExtent)
