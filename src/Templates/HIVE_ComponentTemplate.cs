@@ -305,6 +305,8 @@ namespace HIVE.Templates
 
         protected void OpenHIVESettings()
         {
+            if (_EtoFormsUI._FormOpen) return; // the open window keeps its pages and buttons
+
             // Clear
             _Pages.Clear();
             _NavigationButtons.Clear();
@@ -801,7 +803,7 @@ namespace HIVE.Templates
         private void ShowAILayout() => NavigationControlActions("AI");
         private void ShowAnalyticsLayout() => NavigationControlActions("ANALYTICS");
         private void ShowHelpLayout() => NavigationControlActions("HELP");
-        private void ShowUtilitiesLayout() => NavigationControlActions("UTILITIES");
+        private void ShowUtilitiesLayout() => NavigationControlActions("HELP"); // the utilities page is the help layout
 
         private void NavigationControlActions(string ID)
         {

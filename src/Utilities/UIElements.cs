@@ -220,6 +220,8 @@ namespace HIVE.Utilities
                 graphics.DrawString(iterationText, annotationFont, ButtonColours.AnnotationTextDark, _IterationBounds, GH_TextRenderingConstants.CenterCenter);
                 graphics.DrawString(activeAgentsText, annotationFont, ButtonColours.AnnotationTextDark, _ActiveAgentsBounds, GH_TextRenderingConstants.CenterCenter);
             }
+            buttonFont.Dispose();
+            annotationFont.Dispose();
         }
 
         public override GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e)
@@ -304,6 +306,13 @@ namespace HIVE.Utilities
                         _StepAction();
                         return GH_ObjectResponse.Release;
                     }
+                }
+                if (_MouseDown.Contains(true) || _PlayMouseDown || _PauseMouseDown || _StepMouseDown) // released away from the pressed button: the press ends without a click
+                {
+                    _MouseDown = _MouseDown.ConvertAll(down => false);
+                    _PlayMouseDown = _PauseMouseDown = _StepMouseDown = false;
+                    Owner.OnDisplayExpired(false);
+                    return GH_ObjectResponse.Release;
                 }
             }
             return base.RespondToMouseUp(sender, e);
@@ -426,8 +435,9 @@ namespace HIVE.Utilities
         internal static readonly Color Primary_dark = Overlay(Primary, Color.Black, 0.32);
 
 
-        internal static Brush ButtonColor => new SolidBrush(Primary);
-        internal static Brush ClickedButtonColor => new SolidBrush(Primary_light);
+        // Made once and shared by every render
+        internal static readonly Brush ButtonColor = new SolidBrush(Primary);
+        internal static readonly Brush ClickedButtonColor = new SolidBrush(Primary_light);
         internal static Color BorderColour => Primary_dark;
         internal static Color ClickedBorderColour => Primary;
 
@@ -436,9 +446,9 @@ namespace HIVE.Utilities
         internal static Brush AnnotationTextBright => Brushes.White;
 
 
-        internal static Brush ClickedButtonColour => new SolidBrush(WhiteOverlay(Primary, 0.32));
+        internal static readonly Brush ClickedButtonColour = new SolidBrush(WhiteOverlay(Primary, 0.32));
 
-        internal static Brush HoverButtonColour => new SolidBrush(Overlay(Primary, Color.Black, 0.04));
+        internal static readonly Brush HoverButtonColour = new SolidBrush(Overlay(Primary, Color.Black, 0.04));
 
         internal static Color HoverBorderColour => ButtonColours.WhiteOverlay(ButtonColours.Primary, 0.86);
 

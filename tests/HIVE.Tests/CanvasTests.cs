@@ -159,16 +159,45 @@ namespace HIVE.Tests
             var overrider = scene.Place(new DynamicConstructor());
             Scene.Wire(overrider, scene.Environment, "Milieu Defaults");
             scene.Solve();
-            int inputs = overrider.Params.Input.Count;
-            Assert.True(inputs > 0);
+            var fields = overrider.Params.Input.Select(p => p.Name).ToList();
+            Assert.NotEmpty(fields);
+            // inputs out of step with the connected type, as after its fields changed
+            overrider.Params.UnregisterInputParameter(overrider.Params.Input.Last());
 
-            var attributes = (GH_ComponentAttributes)overrider.Attributes;
-            var button = new PointF(attributes.Bounds.X + attributes.Bounds.Width / 2, attributes.Bounds.Bottom - 14);
             Assert.False(scene.Document.RunNextScheduledSolution());
-            Click(overrider, button);
+            Click(overrider, UpdateType(overrider));
             Assert.True(scene.Document.RunNextScheduledSolution());
-            Assert.Equal(inputs, overrider.Params.Input.Count);
+            scene.Document.RunScheduledSolutions(10);
+            Assert.Equal(fields, overrider.Params.Input.Select(p => p.Name));
             Assert.NotEmpty(Scene.Output(overrider, "HIVE Defaults"));
+        }
+
+        private static PointF UpdateType(GH_Component overrider)
+        {
+            RectangleF bounds = ((GH_ComponentAttributes)overrider.Attributes).Bounds;
+            return new PointF(bounds.X + bounds.Width / 2, bounds.Bottom - 14);
+        }
+
+        // A press released off its button ends there: the button is drawn unpressed and a later release on it clicks nothing
+        [Fact]
+        public void APressReleasedOffItsButtonClicksNothing()
+        {
+            var scene = Scene.CA();
+            var overrider = scene.Place(new DynamicConstructor());
+            Scene.Wire(overrider, scene.Environment, "Milieu Defaults");
+            scene.Solve();
+            var run = scene.Run;
+            Bitmap unpressed = Render(run);
+            foreach (var (component, button) in new[] { (run, Control(run, "_ButtonBounds", 0)), (overrider, UpdateType(overrider)) })
+            {
+                var attributes = (GH_ComponentAttributes)component.Attributes;
+                attributes.RespondToMouseDown(new GH_Canvas(), new GH_CanvasMouseEvent(MouseButtons.Left, button));
+                var off = new GH_CanvasMouseEvent(MouseButtons.Left, new PointF(button.X, attributes.Bounds.Bottom + 50));
+                Assert.Equal(GH_ObjectResponse.Release, attributes.RespondToMouseUp(new GH_Canvas(), off));
+                attributes.RespondToMouseUp(new GH_Canvas(), new GH_CanvasMouseEvent(MouseButtons.Left, button));
+                Assert.False(scene.Document.RunNextScheduledSolution());
+            }
+            Assert.Equal(Pixels(unpressed, run, "_ButtonBounds", 0), Pixels(Render(run), run, "_ButtonBounds", 0));
         }
 
         [Theory, MemberData(nameof(Families))]

@@ -359,6 +359,7 @@ namespace HIVE.Auxillary
 
         private void Recompute()
         {
+            _LastRecipientCount = -1; // forget the last connection, so that the next solution rebuilds the inputs
             GH_Document gh_doc = OnPingDocument();
             if (gh_doc != null)
             {
@@ -386,7 +387,7 @@ namespace HIVE.Auxillary
         }
         public bool CanRemoveParameter(GH_ParameterSide side, int index)
         {
-            return side == GH_ParameterSide.Output;
+            return side == GH_ParameterSide.Output && index != _OutgoingDataIndex;
         }
         public IGH_Param CreateParameter(GH_ParameterSide side, int index)
         {

@@ -114,23 +114,24 @@ namespace HIVE.Utilities
                 // Iterate through each button and draw its text and bounds
                 for (int i = 0; i < _ButtonText.Count; i++)
                 {
-                    GraphicsPath borderPath = RoundedRect(_ButtonBounds[i], 3);
+                    using GraphicsPath borderPath = RoundedRect(_ButtonBounds[i], 3);
 
                     Brush colorBackground = _MouseOver[i] ? hoverButtonColor : buttonColor;
                     graphics.FillPath(_MouseDown[i] ? clickedButtonColor : colorBackground, borderPath);
 
                     Color colorBorder = _MouseOver[i] ? hoverBorderColor : borderColor;
-                    Pen borderPen = new Pen(_MouseDown[i] ? clickedBorderColor : colorBorder)
+                    using Pen borderPen = new Pen(_MouseDown[i] ? clickedBorderColor : colorBorder)
                     {
                         Width = _MouseDown[i] ? 0.8f : 0.5f
                     };
                     graphics.DrawPath(borderPen, borderPath);
 
-                    GraphicsPath highlightPath = RoundedRect(_ButtonBounds[i], 1, true);
-                    graphics.FillPath(
-                        new SolidBrush(Color.FromArgb(
+                    using GraphicsPath highlightPath = RoundedRect(_ButtonBounds[i], 1, true);
+                    using SolidBrush highlightBrush = new SolidBrush(Color.FromArgb(
                             _MouseDown[i] ? 0 : (_MouseOver[i] ? 40 : 60),
-                            255, 255, 255)),
+                            255, 255, 255));
+                    graphics.FillPath(
+                        highlightBrush,
                         highlightPath
                     );
 
@@ -139,6 +140,8 @@ namespace HIVE.Utilities
                     graphics.DrawString(buttonName, buttonNonBoldFont, ButtonColours.AnnotationTextBright, _ButtonBounds[i], GH_TextRenderingConstants.CenterCenter);
                 }
             }
+            buttonNonBoldFont.Dispose();
+            buttonFont.Dispose();
         }
 
         /// <summary>
@@ -187,6 +190,12 @@ namespace HIVE.Utilities
                             return GH_ObjectResponse.Release;
                         }
                     }
+                }
+                if (_MouseDown.Contains(true)) // released away from the pressed button: the press ends without a click
+                {
+                    _MouseDown = _MouseDown.ConvertAll(down => false);
+                    Owner.OnDisplayExpired(false);
+                    return GH_ObjectResponse.Release;
                 }
             }
             return base.RespondToMouseUp(sender, e);
