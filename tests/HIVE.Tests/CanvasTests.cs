@@ -12,7 +12,6 @@ using Grasshopper.GUI;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Attributes;
-using HIVE.Auxillary;
 using HIVE.Example;
 using HIVE.Templates;
 using HIVE.Utilities;
@@ -156,9 +155,7 @@ namespace HIVE.Tests
         public void UpdateTypeButtonRecomputesTheDefaultsOverride()
         {
             var scene = Scene.CA();
-            var overrider = scene.Place(new DynamicConstructor());
-            Scene.Wire(overrider, scene.Environment, "Milieu Defaults");
-            scene.Solve();
+            var overrider = UtilityTests.Override(scene, scene.Environment, "Milieu Defaults");
             var fields = overrider.Params.Input.Select(p => p.Name).ToList();
             Assert.NotEmpty(fields);
             // inputs out of step with the connected type, as after its fields changed
@@ -183,9 +180,7 @@ namespace HIVE.Tests
         public void APressReleasedOffItsButtonClicksNothing()
         {
             var scene = Scene.CA();
-            var overrider = scene.Place(new DynamicConstructor());
-            Scene.Wire(overrider, scene.Environment, "Milieu Defaults");
-            scene.Solve();
+            var overrider = UtilityTests.Override(scene, scene.Environment, "Milieu Defaults");
             var run = scene.Run;
             Bitmap unpressed = Render(run);
             foreach (var (component, button) in new[] { (run, Control(run, "_ButtonBounds", 0)), (overrider, UpdateType(overrider)) })

@@ -18,7 +18,8 @@ namespace HIVE.Tests
 {
     public class UtilityTests
     {
-        private static DynamicConstructor Override(Scene scene, GH_Component recipient, string input)
+        // A Defaults Override wired to the recipient's input, solved
+        internal static DynamicConstructor Override(Scene scene, GH_Component recipient, string input)
         {
             var overrider = scene.Place(new DynamicConstructor());
             Scene.Wire(overrider, recipient, input);
