@@ -39,6 +39,7 @@ namespace HIVE.Simulation.Physics
         private int _SimulationDataIndex;
         private int _RemarksIndex;
         private HIVE_Physics_Simulation _Simulation = new HIVE_Physics_Simulation();
+        private HIVE_Physics_Simulation _SourceSimulation; // the input the run was started from
         private Dictionary<Point3d, List<HIVE_Physics_AgentInstance>> _AllAgentInstances = new Dictionary<Point3d, List<HIVE_Physics_AgentInstance>>();
         public List<HIVE_Physics_AgentInstance> _ActiveAgentInstances = new List<HIVE_Physics_AgentInstance>();
         private List<HIVE_Physics_AgentInstance> _InactiveAgentInstances = new List<HIVE_Physics_AgentInstance>();
@@ -188,10 +189,11 @@ namespace HIVE.Simulation.Physics
                 return;
             }
 
-            // Check if max iterations has changed
-            if (maxIterations != _MaxIterations)
+            // Check if max iterations or the simulation has changed
+            if (maxIterations != _MaxIterations || simulation != _SourceSimulation)
             {
                 _MaxIterations = maxIterations;
+                _SourceSimulation = simulation;
                 ResetSimulation();
             }
             else

@@ -40,6 +40,7 @@ namespace HIVE.SimulationComponents.Network
         int _SimulationDataIndex;
         int _RemarksIndex;
         HIVE_Network_Simulation _Simulation = new HIVE_Network_Simulation();
+        HIVE_Network_Simulation _SourceSimulation; // the input the run was started from
         Dictionary<Point3d, List<HIVE_Network_AgentInstance>> _AllAgentInstances = new Dictionary<Point3d, List<HIVE_Network_AgentInstance>>();
         public List<HIVE_Network_AgentInstance> _ActiveAgentInstances = new List<HIVE_Network_AgentInstance>();
         List<HIVE_Network_AgentInstance> _InactiveAgentInstances = new List<HIVE_Network_AgentInstance>();
@@ -145,9 +146,10 @@ namespace HIVE.SimulationComponents.Network
                 return;
             }
 
-            if (_UserDefinedMaxIterations != _MaxIterations)
+            if (_UserDefinedMaxIterations != _MaxIterations || _InputSimulation != _SourceSimulation)
             {
                 _MaxIterations = _UserDefinedMaxIterations;
+                _SourceSimulation = _InputSimulation;
                 ResetSimulation();
             }
 

@@ -34,6 +34,7 @@ namespace HIVE.Simulation.CA
         //------------------------------------------------
 
         HIVE_CA_Simulation _Simulation = new HIVE_CA_Simulation();
+        HIVE_CA_Simulation _SourceSimulation; // the input the run was started from
 
         Dictionary<int,List<HIVE_CA_AgentInstance>> _AllAgentInstances = new Dictionary<int, List<HIVE_CA_AgentInstance>>();
 
@@ -236,9 +237,10 @@ namespace HIVE.Simulation.CA
                 return;
             }
 
-            if (TotalIterations != _MaxIterations)
+            if (TotalIterations != _MaxIterations || Simulation != _SourceSimulation)
             {
                 _MaxIterations = TotalIterations;
+                _SourceSimulation = Simulation;
                 ResetSimulation();
             }
             else
