@@ -118,51 +118,51 @@ namespace HIVE.Utilities
 
             if (channel == GH_CanvasChannel.Wires)
             {
-                var controlPlayPath = RoundedRect(_PlayControlBounds, 10);
+                using var controlPlayPath = RoundedRect(_PlayControlBounds, 10);
                 var playButtonBrush = _PlayMouseOver ? buttonHoverBrush : buttonColorBrush;
                 graphics.FillPath(_PlayMouseDown ? buttonClickedBrush : playButtonBrush, controlPlayPath);
 
                 Color playBorder = _PlayMouseOver ? borderHoverColour : borderColour;
-                var controlPlayPen = new Pen(_PlayMouseDown ? borderClickColour : playBorder, 0.5f);
+                using var controlPlayPen = new Pen(_PlayMouseDown ? borderClickColour : playBorder, 0.5f);
                 graphics.DrawPath(controlPlayPen, controlPlayPath);
 
                 var triangles = Color.White;
-                var brushTriangles = new SolidBrush(triangles);
+                using var brushTriangles = new SolidBrush(triangles);
                 var trianglePoint = new PointF(_PlayControlBounds.Left + 7, _PlayControlBounds.Top + 5);
                 var trianglePoint2 = new PointF(_PlayControlBounds.Left + 7, _PlayControlBounds.Bottom - 5);
                 var trianglePoint3 = new PointF(_PlayControlBounds.Right - 4, (_PlayControlBounds.Top + _PlayControlBounds.Bottom) / 2);
                 PointF[] triangle = { trianglePoint, trianglePoint2, trianglePoint3 };
-                var trianglepathPlay = new GraphicsPath();
+                using var trianglepathPlay = new GraphicsPath();
                 trianglepathPlay.AddPolygon(triangle);
                 graphics.FillPath(brushTriangles, trianglepathPlay);
 
-                var controlPausePath = RoundedRect(_PauseControlBounds, 10);
+                using var controlPausePath = RoundedRect(_PauseControlBounds, 10);
                 var pauseButtonBrush = _PauseMouseOver ? buttonHoverBrush : buttonColorBrush;
                 graphics.FillPath(_PauseMouseDown ? buttonClickedBrush : pauseButtonBrush, controlPausePath);
 
 
                 Color pauseBorder = _PauseMouseOver ? borderHoverColour : borderColour;
-                var controlPausePen = new Pen(_PauseMouseDown ? borderClickColour : pauseBorder, 0.5f);
+                using var controlPausePen = new Pen(_PauseMouseDown ? borderClickColour : pauseBorder, 0.5f);
                 graphics.DrawPath(controlPausePen, controlPausePath);
 
                 var rectangle1 = new RectangleF(_PauseControlBounds.Left + 6, (_PauseControlBounds.Top + _PauseControlBounds.Bottom) / 2 - 5, 2, 10);
                 var rectangle2 = new RectangleF(_PauseControlBounds.Right - 1 - 7, (_PauseControlBounds.Top + _PauseControlBounds.Bottom) / 2 - 5, 2, 10);
-                var path1 = RoundedRect(rectangle1, 1);
-                var path2 = RoundedRect(rectangle2, 1);
-                Brush brush = new SolidBrush(triangles);
+                using var path1 = RoundedRect(rectangle1, 1);
+                using var path2 = RoundedRect(rectangle2, 1);
+                using Brush brush = new SolidBrush(triangles);
                 graphics.FillPath(brush, path1);
                 graphics.FillPath(brush, path2);
 
-                var controlStepPath = RoundedRect(_StepControlBounds, 10);
+                using var controlStepPath = RoundedRect(_StepControlBounds, 10);
                 var stepButtonBrush = _StepMouseOver ? buttonHoverBrush : buttonColorBrush;
                 graphics.FillPath(_StepMouseDown ? buttonClickedBrush : stepButtonBrush, controlStepPath);
 
                 Color stepBorder = _StepMouseOver ? borderHoverColour : borderColour;
-                var controlStepPen = new Pen(_StepMouseDown ? borderClickColour : stepBorder, 0.5f);
+                using var controlStepPen = new Pen(_StepMouseDown ? borderClickColour : stepBorder, 0.5f);
                 graphics.DrawPath(controlStepPen, controlStepPath);
 
                 var stepControlCircle = Color.White;
-                var stepControlpen = new Pen(stepControlCircle, 2);
+                using var stepControlpen = new Pen(stepControlCircle, 2);
                 var middleRect = new RectangleF(_StepControlBounds.X + _StepControlBounds.Width / 4, _StepControlBounds.Y + _StepControlBounds.Height / 4, 10, 10);
                 graphics.DrawArc(stepControlpen, middleRect, 0, 360);
             }
@@ -170,15 +170,15 @@ namespace HIVE.Utilities
             {
                 for (int i = 0; i < _ButtonText.Count; i++)
                 {
-                    GraphicsPath buttonPath = RoundedRect(_ButtonBounds[i], 3);
+                    using GraphicsPath buttonPath = RoundedRect(_ButtonBounds[i], 3);
                     var buttonBrush = _MouseOver[i] ? buttonHoverBrush : buttonColorBrush;
                     graphics.FillPath(_MouseDown[i] ? buttonClickedBrush : buttonBrush, buttonPath);
 
                     Color colourBorder = _MouseOver[i] ? borderHoverColour : borderColour;
-                    Pen buttonPen = new Pen(_MouseDown[i] ? borderClickColour : colourBorder, _MouseDown[i] ? 0.8f : 0.5f);
+                    using Pen buttonPen = new Pen(_MouseDown[i] ? borderClickColour : colourBorder, _MouseDown[i] ? 0.8f : 0.5f);
                     graphics.DrawPath(buttonPen, buttonPath);
-                    GraphicsPath topHighlight = RoundedRect(_ButtonBounds[i], 1, true);
-                    graphics.FillPath(new SolidBrush(Color.FromArgb(_MouseDown[i] ? 0 : _MouseOver[i] ? 40 : 60, 255, 255, 255)), topHighlight);
+                    using GraphicsPath topHighlight = RoundedRect(_ButtonBounds[i], 1, true);
+                    using (var highlightBrush = new SolidBrush(Color.FromArgb(_MouseDown[i] ? 0 : _MouseOver[i] ? 40 : 60, 255, 255, 255))) graphics.FillPath(highlightBrush, topHighlight);
 
                     GH_Component runSimulation = _Owner;
                     string displayText = runSimulation switch
