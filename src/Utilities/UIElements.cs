@@ -178,7 +178,8 @@ namespace HIVE.Utilities
                     using Pen buttonPen = new Pen(_MouseDown[i] ? borderClickColour : colourBorder, _MouseDown[i] ? 0.8f : 0.5f);
                     graphics.DrawPath(buttonPen, buttonPath);
                     using GraphicsPath topHighlight = RoundedRect(_ButtonBounds[i], 1, true);
-                    using (var highlightBrush = new SolidBrush(Color.FromArgb(_MouseDown[i] ? 0 : _MouseOver[i] ? 40 : 60, 255, 255, 255))) graphics.FillPath(highlightBrush, topHighlight);
+                    using var highlightBrush = new SolidBrush(Color.FromArgb(_MouseDown[i] ? 0 : _MouseOver[i] ? 40 : 60, 255, 255, 255));
+                    graphics.FillPath(highlightBrush, topHighlight);
 
                     GH_Component runSimulation = _Owner;
                     string displayText = runSimulation switch
