@@ -13,21 +13,21 @@ namespace HIVE.CustomObjectClasses
     {
         public GroundCellClass() { }
 
-        public GroundCellClass(Mesh ground, int meshIndex, double sociability, int capactiy, int maxProximity)
+        public GroundCellClass(Mesh ground, int meshIndex, double sociability, int capacity, int maxProximity)
         {
             _MeshIndex = meshIndex;
             _MeshCell = FacetoMesh(ground, meshIndex);
             _Location = ground.Faces.GetFaceCenter(meshIndex);
             _Sociability = sociability;
             _AdjacentCells = GetAdjacentMeshFaces(ground, meshIndex, maxProximity);
-            _Capacity = capactiy;
-            _MeshVerticies = new List<int>() { ground.Faces[meshIndex].A, ground.Faces[meshIndex].B, ground.Faces[meshIndex].C, ground.Faces[meshIndex].D };
+            _Capacity = capacity;
+            _MeshVertices = new List<int>() { ground.Faces[meshIndex].A, ground.Faces[meshIndex].B, ground.Faces[meshIndex].C, ground.Faces[meshIndex].D };
         }
 
         #region properties
         public int _MeshIndex;
         public Mesh _MeshCell;
-        internal List<int> _MeshVerticies;
+        internal List<int> _MeshVertices;
         internal int _Capacity;
 
 
@@ -135,9 +135,7 @@ namespace HIVE.CustomObjectClasses
                 }
             }
 
-            var result = GetDirectionalAdjacencies(mesh, adjacentMeshFaces);
-                
-            return result;
+            return GetDirectionalAdjacencies(mesh, adjacentMeshFaces);
         }
 		//gets the indices of the faces of the mesh that are adjacent to the given face categorized by direction
         private Dictionary<int, Dictionary<int, List<int>>> GetDirectionalAdjacencies(Mesh groundMesh, Dictionary<int, List<int>> adjacentMeshFaces)

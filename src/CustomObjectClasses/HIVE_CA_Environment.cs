@@ -122,8 +122,7 @@ namespace HIVE.CustomObjectClasses
                 TargetEdgeLength = _MilieuDefaults._GridSize
             };
 
-            Mesh standardizedGroundMesh = groundMesh.QuadRemesh(quadRemeshParams);
-            return standardizedGroundMesh;
+            return groundMesh.QuadRemesh(quadRemeshParams);
         }
 
 
@@ -159,8 +158,7 @@ namespace HIVE.CustomObjectClasses
                 int faceIndex = meshPoint.FaceIndex;
                 if (faceIndex == index) // Program is inside this cell
                 {
-                    var programSociability = program._Sociability;
-                    groundCell._Sociability += programSociability;
+                    groundCell._Sociability += program._Sociability;
                     if (program._Gate)
                         groundCell._Gate = true;
                     else if (program._Target)

@@ -79,10 +79,10 @@ namespace HIVE.CustomObjectClasses
 				var instance = activeAgentInstances[i];
 				if (instance._Status == "MOVING")
 				{
-					var agentsInGroundCellCount = groundDictionary[instance._CurrentLocation]._Agents;
-					if (agentsInGroundCellCount.Count > 1) //socialize if there are at least 2 agents in the groundcell (including the agent itself)
+					var agentsInGroundCell = groundDictionary[instance._CurrentLocation]._Agents;
+					if (agentsInGroundCell.Count > 1) //socialize if there are at least 2 agents in the groundcell (including the agent itself)
 					{
-						if (instance.Socialize(agentsInGroundCellCount, _Environment, _SimulationDefaults)) //socialization is a stochastic process depending on the parameters of each agent
+						if (instance.Socialize(agentsInGroundCell, _Environment, _SimulationDefaults)) //socialization is a stochastic process depending on the parameters of each agent
 							simulationData._TotalSocialInteractions++; // socialization was successful
 					}
 				}
@@ -148,19 +148,19 @@ namespace HIVE.CustomObjectClasses
         {
             //add a new agent instance per start location based on the new agent delay time
             agentsLeft = false;
-            foreach (var userAgentIndex in allAgentInstances.Keys)
+            foreach (var gateCell in allAgentInstances.Keys)
             {
-                if (iteration / _SimulationDefaults._NewAgentsDelayTime < allAgentInstances[userAgentIndex].Count)
+                if (iteration / _SimulationDefaults._NewAgentsDelayTime < allAgentInstances[gateCell].Count)
                 {
                     agentsLeft = true;
                     if (iteration % _SimulationDefaults._NewAgentsDelayTime == 0)
                     {
-                        var newActiveInstance = allAgentInstances[userAgentIndex][iteration / _SimulationDefaults._NewAgentsDelayTime];
+                        var newActiveInstance = allAgentInstances[gateCell][iteration / _SimulationDefaults._NewAgentsDelayTime];
                         newActiveInstance._StartIteration = iteration; // add current iteration to the instance
                         activeAgentInstances.Add(newActiveInstance);
                         simulationAgentInstances.Add(newActiveInstance);
 
-                        groundDictionary[userAgentIndex]._Agents.Add(newActiveInstance);
+                        groundDictionary[gateCell]._Agents.Add(newActiveInstance);
                     }
                 }
             }
@@ -171,12 +171,12 @@ namespace HIVE.CustomObjectClasses
 
             //populate list of agent instances
             var allAgentInstances = new Dictionary<int, List<HIVE_CA_AgentInstance>>();
-            foreach (var userAgentIndex in _AgentInstances.Keys)
+            foreach (var gateCell in _AgentInstances.Keys)
             {
                 var tempList = new List<HIVE_CA_AgentInstance>();
-                for (int i = 0; i < _AgentInstances[userAgentIndex].Count; i++)
+                for (int i = 0; i < _AgentInstances[gateCell].Count; i++)
                 {
-                    var instance = _AgentInstances[userAgentIndex][i];
+                    var instance = _AgentInstances[gateCell][i];
                     HIVE_CA_AgentInstance copy = new HIVE_CA_AgentInstance()
                     {
                         _AgentType = instance._AgentType,
@@ -198,7 +198,7 @@ namespace HIVE.CustomObjectClasses
 
                     tempList.Add(copy);
                 }
-                allAgentInstances.Add(userAgentIndex, tempList);
+                allAgentInstances.Add(gateCell, tempList);
             }
 
             //populate dictionary of ground cells
@@ -211,15 +211,15 @@ namespace HIVE.CustomObjectClasses
                 //deep copy to allow for parallelization
                 var tempGroundCellAdjacency = new Dictionary<int, Dictionary<int, List<int>>>();
 
-                foreach (var level in groundCell._AdjacentCells)
+                foreach (var direction in groundCell._AdjacentCells)
                 {
                     var tempAdjacentDictionary = new Dictionary<int, List<int>>();
 
-                    foreach (var direction in level.Value)
+                    foreach (var level in direction.Value)
                     {
-                        tempAdjacentDictionary.Add(direction.Key, new List<int>(direction.Value));
+                        tempAdjacentDictionary.Add(level.Key, new List<int>(level.Value));
                     }
-                    tempGroundCellAdjacency.Add(level.Key, tempAdjacentDictionary);
+                    tempGroundCellAdjacency.Add(direction.Key, tempAdjacentDictionary);
                 }
 
 
@@ -228,7 +228,7 @@ namespace HIVE.CustomObjectClasses
                 {
                     _MeshIndex = groundCell._MeshIndex,
                     _MeshCell = groundCell._MeshCell.DuplicateMesh(),
-                    _MeshVerticies = new List<int>(groundCell._MeshVerticies),
+                    _MeshVertices = new List<int>(groundCell._MeshVertices),
                     _MeshColor = groundCell._MeshColor,
                     _Location = new Point3d(groundCell._Location),
                     _AdjacentCells = tempGroundCellAdjacency,
@@ -250,8 +250,7 @@ namespace HIVE.CustomObjectClasses
 				_Obstacles = new List<Curve>(_Environment._Obstacles)
 			};
 
-            var simulation = new HIVE_CA_Simulation(groundDictionary, allAgentInstances, environment, _Programs, _Seed, _SimulationDefaults);
-            return simulation;
+            return new HIVE_CA_Simulation(groundDictionary, allAgentInstances, environment, _Programs, _Seed, _SimulationDefaults);
         }
 
         #endregion

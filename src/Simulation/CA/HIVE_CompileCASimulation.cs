@@ -99,7 +99,7 @@ namespace HIVE.Simulation.CA
             _Logger.Log("Getting Input Data", "DEBUG");
             bool run = false;
 
-            var agents = new List<HIVE_CA_AgentType>();
+            var agentTypes = new List<HIVE_CA_AgentType>();
             var programs = new List<HIVE_CA_Program>();
             var environment = new HIVE_CA_Environment();
 
@@ -115,7 +115,7 @@ namespace HIVE.Simulation.CA
             if (!DA.GetData(_RunIndex, ref run)) return;
 
             // get the agent types list input
-            if (!DA.GetDataList(_AgentTypeIndex, agents)) return;
+            if (!DA.GetDataList(_AgentTypeIndex, agentTypes)) return;
 
             // get the programs list input
             if (!DA.GetDataList(_ProgramsIndex, programs)) return;
@@ -136,8 +136,8 @@ namespace HIVE.Simulation.CA
             _Logger.Log("Validating Input Data", "DEBUG");
 
 
-            if (agents.Count <= 0) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Please set at least one agent type"); }
-            else if (agents.Contains(default)) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Please set valid agent types"); }
+            if (agentTypes.Count <= 0) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Please set at least one agent type"); }
+            else if (agentTypes.Contains(default)) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Please set valid agent types"); }
 
             else if (programs.Count <= 0) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Please set at least one program"); }
             else if (programs.Contains(default)) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Please set valid programs"); }
@@ -193,14 +193,14 @@ namespace HIVE.Simulation.CA
 
                 // extract the furthest distance to reach for program influence weight
                 int influenceDistance = int.MinValue;
-                foreach (var item in agents)
+                foreach (var agentType in agentTypes)
                 {
 
-                    if (item._SociabilityDefaults._PersonalSpaceRange is int localPSpace)
+                    if (agentType._SociabilityDefaults._PersonalSpaceRange is int personalSpaceRange)
                     {
-                        if (localPSpace > influenceDistance)
+                        if (personalSpaceRange > influenceDistance)
                         {
-                            influenceDistance = localPSpace;
+                            influenceDistance = personalSpaceRange;
                         }
                     }
                 }
@@ -231,20 +231,19 @@ namespace HIVE.Simulation.CA
                 // create dictionaries to store agent instance results on a per-gate basis
                 var gateDictionary = new Dictionary<int, List<HIVE_CA_AgentInstance>>();
                 var agentList = new List<HIVE_CA_AgentInstance>();
-                object lockDictionary = new object();
 
 
                 // create agent classes following agent type count
-                for (int i = 0; i < agents.Count; i++)
+                for (int i = 0; i < agentTypes.Count; i++)
                 {
                     // dictionary at the agent type level
                     var localGateDictionary = new Dictionary<int, List<HIVE_CA_AgentInstance>>();
                     var localAgentList = new List<HIVE_CA_AgentInstance>();
 
 
-                    for (int j = 0; j < agents[i]._Count; j++)
+                    for (int j = 0; j < agentTypes[i]._Count; j++)
                     {
-                        var localAgentType = agents[i];
+                        var localAgentType = agentTypes[i];
 
                         // create agent class for each agent to generate
                         var localAgent = new HIVE_CA_AgentInstance(localAgentType, groundMesh, seed, i, j);

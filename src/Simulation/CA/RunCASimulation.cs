@@ -500,7 +500,6 @@ namespace HIVE.Simulation.CA
             foreach (var p in _Simulation._GroundDictionary.Values)
             {
                 Mesh ms = p._MeshCell;
-                System.Drawing.Color mscolor = p._MeshColor;
 
                 if (ms == null || !ms.IsValid)
                 {
