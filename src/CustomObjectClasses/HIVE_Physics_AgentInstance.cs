@@ -99,28 +99,22 @@ namespace HIVE.CustomObjectClasses
             _Age = (int)Math.Floor(agentType._SociabilityDefaults._AgeDomain.ParameterAt(_AgentRandom.NextDouble()));
 
             // Sociability
-            double sociability = agentType._Sociability.ParameterAt(_AgentRandom.NextDouble());
-            _Sociability = sociability;
+            _Sociability = agentType._Sociability.ParameterAt(_AgentRandom.NextDouble());
 
             // Mass
-            double mass = agentType._BehaviorDefaults._MassDomain.ParameterAt(_AgentRandom.NextDouble());
-            _Mass = mass;
+            _Mass = agentType._BehaviorDefaults._MassDomain.ParameterAt(_AgentRandom.NextDouble());
 
             // Height
-            double height = agentType._BehaviorDefaults._HeightDomain.ParameterAt(_AgentRandom.NextDouble());
-            _Height = height;
+            _Height = agentType._BehaviorDefaults._HeightDomain.ParameterAt(_AgentRandom.NextDouble());
 
             // Velocity
-            double velocity = agentType._BehaviorDefaults._BaseVelocityDomain.ParameterAt(_AgentRandom.NextDouble());
-            _BaseVelocity = velocity;
+            _BaseVelocity = agentType._BehaviorDefaults._BaseVelocityDomain.ParameterAt(_AgentRandom.NextDouble());
 
             // Fitness
-            double fitness = agentType._BehaviorDefaults._FitnessDomain.ParameterAt(_AgentRandom.NextDouble());
-            _Fitness = fitness;
+            _Fitness = agentType._BehaviorDefaults._FitnessDomain.ParameterAt(_AgentRandom.NextDouble());
 
             // Personal Space
-            double personalSpace = agentType._SociabilityDefaults._PersonalSpaceDomain.ParameterAt(_AgentRandom.NextDouble());
-            _PersonalSpace = personalSpace;
+            _PersonalSpace = agentType._SociabilityDefaults._PersonalSpaceDomain.ParameterAt(_AgentRandom.NextDouble());
 
             _AgentType = agentType._Name;
             _ID = new Tuple<int, int>(i, j);
@@ -160,7 +154,7 @@ namespace HIVE.CustomObjectClasses
             Vector3d drivingForce = _Formulas.DrivingForce(_CurrentLocation, _LocalTarget, _BaseVelocity);
 
             // Social Force - anisotropic - moving around embodied agent
-            Vector3d socialRepulsionVector = CalculateSoacialRepulsionVector(spatialGrid);
+            Vector3d socialRepulsionVector = CalculateSocialRepulsionVector(spatialGrid);
 
             // Calculate Geometry Repulsion Force - anisotropic - moving around obstacles
             double perceptionRadius = _PersonalSpace;
@@ -216,15 +210,14 @@ namespace HIVE.CustomObjectClasses
         internal List<HIVE_Physics_AgentInstance> CalculateCloseAgentInstances(SpatialHash3D spatialGrid)
         {
             // Query Close Pedestrians
-            List<HIVE_Physics_AgentInstance> closePedestrians = spatialGrid.Query(this, _PersonalSpace);
-            return closePedestrians;
+            return spatialGrid.Query(this, _PersonalSpace);
         }
 
         internal bool Socialize(List<HIVE_Physics_AgentInstance> closePedestrians, HIVE_Physics_Environment environment, HIVE_Physics_SimulationDefaults defaults)
         {
             // Get Weighting by Time and Month
             var timeMonthWeighting = Algorithms.GetTimeMonthWeighting(environment._MilieuDefaults._TimeOfDay, environment._MilieuDefaults._Month, 1, 0.3);
-            double weightedtimeMonthInfluence = 1 - defaults._TimeMonthInfluence + (defaults._TimeMonthInfluence * timeMonthWeighting);
+            double weightedTimeMonthInfluence = 1 - defaults._TimeMonthInfluence + (defaults._TimeMonthInfluence * timeMonthWeighting);
 
             // Loop through close pedestrians and determine if they want to interact
             for (int i = 0; i < closePedestrians.Count; i++)
@@ -251,7 +244,7 @@ namespace HIVE.CustomObjectClasses
                     {
                         // Evaluate Environment
                         double hangoutProbability = this._AgentRandom.NextDouble();
-                        if (hangoutProbability < environment._Sociability * weightedtimeMonthInfluence)
+                        if (hangoutProbability < environment._Sociability * weightedTimeMonthInfluence)
                         {
                             // Agent Status Modifier
                             this._Status = "SOCIALIZING";
@@ -296,7 +289,7 @@ namespace HIVE.CustomObjectClasses
             _SocializationData.Add(_Status);
         }
 
-        private Vector3d CalculateSoacialRepulsionVector(SpatialHash3D spatialGrid)
+        private Vector3d CalculateSocialRepulsionVector(SpatialHash3D spatialGrid)
         {
             // Calculate Social Forces - in the current position not an intermediate position
             List<HIVE_Physics_AgentInstance> neighbors = spatialGrid.Query(this, 2 * _PersonalSpace);
@@ -346,7 +339,7 @@ namespace HIVE.CustomObjectClasses
                 Point3d programLoc = programs[idx]._Location;
                 double distance = this._CurrentLocation.DistanceTo(programLoc);
 
-                if (distance < 5 * _PersonalSpace) // Adjust attraction range
+                if (distance < searchRadius) // Adjust attraction range
                 {
                     Vector3d attractionForce = new Vector3d(
                         programLoc.X - this._CurrentLocation.X,

@@ -112,8 +112,8 @@ namespace HIVE.CustomObjectClasses
                             List<Point3d> pathPointsInside = new List<Point3d>();
                             foreach (Point3d point in pathPoints)
                             {
-                                PointContainment contained1 = _Boundary.Contains(point, Plane.WorldXY, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
-                                if (contained1 == PointContainment.Inside)
+                                PointContainment containedInBoundary = _Boundary.Contains(point, Plane.WorldXY, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
+                                if (containedInBoundary == PointContainment.Inside)
                                 {
                                     pathPointsInside.Add(point);
                                 }
@@ -152,7 +152,6 @@ namespace HIVE.CustomObjectClasses
             }
 
             //calculates each paths network of direct paths from one node to another (if it has line of sight)
-            Dictionary<Point3d, List<Point3d>> _Paths = new Dictionary<Point3d, List<Point3d>>();
             Dictionary<Point3d, List<Point3d>> tempDict = new Dictionary<Point3d, List<Point3d>>();
             Parallel.For(0, pathNodeList.Count, i =>
             {
@@ -197,8 +196,7 @@ namespace HIVE.CustomObjectClasses
                     }
                 }
             });
-            _Paths = tempDict;
-            return _Paths;
+            return tempDict;
         }
 
         internal void GenerateSpatialGrid()
@@ -254,11 +252,11 @@ namespace HIVE.CustomObjectClasses
 
             double discontinuity;
             List<double> parameters = new List<double>() { start };
-            bool mark = true;
-            while (mark)
+            bool foundDiscontinuity = true;
+            while (foundDiscontinuity)
             {
-                mark = curve.GetNextDiscontinuity(Continuity.C1_locus_continuous, start, end, out discontinuity);
-                if (mark)
+                foundDiscontinuity = curve.GetNextDiscontinuity(Continuity.C1_locus_continuous, start, end, out discontinuity);
+                if (foundDiscontinuity)
                 {
                     parameters.Add(discontinuity);
                     start = discontinuity;

@@ -169,14 +169,14 @@ namespace HIVE.CustomObjectClasses
             List<HIVE_Physics_AgentInstance> simulationAgentInstances, int iteration, out bool agentsLeft)
         {
             agentsLeft = false;
-            foreach (Point3d pair in allAgentInstances.Keys)
+            foreach (Point3d gate in allAgentInstances.Keys)
             {
-                if (iteration / _SimulationDefaults._NewAgentsDelayTime < allAgentInstances[pair].Count)
+                if (iteration / _SimulationDefaults._NewAgentsDelayTime < allAgentInstances[gate].Count)
                 {
                     agentsLeft = true;
                     if (iteration % _SimulationDefaults._NewAgentsDelayTime == 0)
                     {
-                        HIVE_Physics_AgentInstance tempAgentInstance = allAgentInstances[pair][iteration / _SimulationDefaults._NewAgentsDelayTime];
+                        HIVE_Physics_AgentInstance tempAgentInstance = allAgentInstances[gate][iteration / _SimulationDefaults._NewAgentsDelayTime];
                         tempAgentInstance._StartIteration = iteration;
                         activeAgentInstances.Add(tempAgentInstance);
                         simulationAgentInstances.Add(tempAgentInstance);
@@ -231,13 +231,13 @@ namespace HIVE.CustomObjectClasses
                 _GridSize = _Environment._GridSize,
                 _MilieuDefaults = _Environment._MilieuDefaults
             };
-            RTree rTreeAgent = new RTree();
+            RTree rTreeObstacles = new RTree();
             for (int i = 0; i < _Environment._Obstacles.Count; i++)
             {
                 BoundingBox bbox = _Environment._Obstacles[i].GetBoundingBox(false);
-                rTreeAgent.Insert(bbox, i);
+                rTreeObstacles.Insert(bbox, i);
             }
-            newEnvironment._ObstaclesRTree = rTreeAgent;
+            newEnvironment._ObstaclesRTree = rTreeObstacles;
             RTree rTreeProgram = new RTree();
             for (int i = 0; i < _Programs.Count; i++)
             {
@@ -245,9 +245,7 @@ namespace HIVE.CustomObjectClasses
             }
             newEnvironment._ProgramRTree = rTreeProgram;
 
-            HIVE_Physics_Simulation newSimulation = new HIVE_Physics_Simulation(_PathNetwork, tempAIDict, newEnvironment, _Programs, _Seed, _SimulationDefaults);
-
-            return newSimulation;
+            return new HIVE_Physics_Simulation(_PathNetwork, tempAIDict, newEnvironment, _Programs, _Seed, _SimulationDefaults);
         }
 
         public override string ToString() => "H.I.V.E. Physics Simulation";

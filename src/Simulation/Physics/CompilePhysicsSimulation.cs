@@ -210,11 +210,11 @@ namespace HIVE.Simulation.Physics
 
                 _Logger.Log("Adding Sociability Weightings to Path Network", "DEBUG");
 
-                double _program_sociability = _environment._Sociability;
+                double _environment_sociability = _environment._Sociability;
                 double _target_tolerance = _physics_sim_defaults._TargetTolerance;
                 double _crowding_tolerance = _physics_sim_defaults._TargetTolerance * 0.25;
 
-                _hive_path_network.AddProgramSociabilityWeightings(_program_list, _target_tolerance, _crowding_tolerance, _program_sociability, 3.0);
+                _hive_path_network.AddProgramSociabilityWeightings(_program_list, _target_tolerance, _crowding_tolerance, _environment_sociability, 3.0);
 
                 _Logger.Log("Generating Agent Instances", "DEBUG");
 

@@ -381,9 +381,9 @@ namespace HIVE.Simulation.Physics
 
         private void ToggleMode()
         {
-            if (OnPingDocument() is GH_Document GH_Document)
+            if (OnPingDocument() is GH_Document document)
             {
-                GH_Document.ScheduleSolution(100, SwitchMode =>
+                document.ScheduleSolution(100, SwitchMode =>
                 {
                     // REMEMBER - The order of operations in this delegate is EXTREMELY important.
                     // Always run this section in Before Solve Instance, if issues occur
