@@ -69,19 +69,19 @@ namespace HIVE.CustomObjectClasses
             List<HIVE_Network_Program> allowedTargets = new List<HIVE_Network_Program>(agentType._Targets);
             Utilities.Algorithms.Shuffle(allowedTargets, _AgentRandom);
 
-            int myInt;
+            int journeyLength;
             if (allowedTargets.Contains(gate) && allowedTargets.Count == agentType._JourneyLength)
             {
-                myInt = agentType._JourneyLength - 1;
+                journeyLength = agentType._JourneyLength - 1;
                 
             }
             else
             {
-                myInt = agentType._JourneyLength;
+                journeyLength = agentType._JourneyLength;
             }
 
             int k = 0;
-            while (journey.Count < myInt)
+            while (journey.Count < journeyLength)
             {
                 try
                 {
@@ -99,24 +99,20 @@ namespace HIVE.CustomObjectClasses
                 }
             }
             // Set instance attributes using randomized values within defined ranges
-            int age = (int)Math.Floor(agentType._SociabilityDefaults._AgeDomain.ParameterAt(_AgentRandom.NextDouble()));
-            _Age = age;
+            _Age = (int)Math.Floor(agentType._SociabilityDefaults._AgeDomain.ParameterAt(_AgentRandom.NextDouble()));
 
-            var sociability = agentType._Sociability.ParameterAt(_AgentRandom.NextDouble());
-            _Sociability = sociability;
+            _Sociability = agentType._Sociability.ParameterAt(_AgentRandom.NextDouble());
 
-            var baseVelocity = agentType._BehaviorDefaults._BaseVelocityDomain.ParameterAt(_AgentRandom.NextDouble());
-            _BaseVelocity = baseVelocity;
+            _BaseVelocity = agentType._BehaviorDefaults._BaseVelocityDomain.ParameterAt(_AgentRandom.NextDouble());
 
-            var personalSpace = agentType._SociabilityDefaults._PersonalSpaceDomain.ParameterAt(_AgentRandom.NextDouble());
-            _PersonalSpace = personalSpace;
+            _PersonalSpace = agentType._SociabilityDefaults._PersonalSpaceDomain.ParameterAt(_AgentRandom.NextDouble());
 
             _AgentType = agentType._Name;
             _ID = new Tuple<int, int>(i, j);
             _Guid = Guid.NewGuid();
             _Gate = gate; // Assign the allowed gate
             _Targets = journey; // Assign the dynamically generated journey
-            _JourneyLength = myInt; // Set the journey length as required
+            _JourneyLength = journeyLength; // Set the journey length as required
             _CurrentLocation = gate._Location; // Start at the gate
             _Status = "MOVING";
 
@@ -174,10 +170,8 @@ namespace HIVE.CustomObjectClasses
                     // Skip socialization with this agent
                     continue;
                 }
-                double myNum1 = this._Sociability;
-                double myNum2 = p._Sociability;
-                double sociabilityChangePossibility = Math.Abs(myNum1 - myNum2);
-                if (sociabilityChangePossibility < defaults._SociabilityTolerance)
+                double sociabilityDifference = Math.Abs(this._Sociability - p._Sociability);
+                if (sociabilityDifference < defaults._SociabilityTolerance)
                 {
                     double rnd = _AgentRandom.NextDouble();
                     if (rnd < environmentInfluence * (weightedTimeMonthInfluence)) // If they will socialize
@@ -186,10 +180,10 @@ namespace HIVE.CustomObjectClasses
                         p._Status = "SOCIALIZING";
                         _SocialInteractions++;
                         p._SocialInteractions++;
-                        int myCount = (int)_AgentRandom.Next((int)defaults._InteractionTime.Min, (int)defaults._InteractionTime.Max);
+                        int interactionTime = _AgentRandom.Next((int)defaults._InteractionTime.Min, (int)defaults._InteractionTime.Max);
 
-                        _InteractionCounter = myCount;
-                        p._InteractionCounter = myCount;
+                        _InteractionCounter = interactionTime;
+                        p._InteractionCounter = interactionTime;
 
                         _PreviouslyInteractedAgents.Add(p);
                         p._PreviouslyInteractedAgents.Add(this);
@@ -219,9 +213,8 @@ namespace HIVE.CustomObjectClasses
         internal void ChangeDestination(int seed, int iteration)
         {
             var currentTarget = _Targets[this._CurrentBranchIndex];
-            int myCount = _AgentRandom.Next((int)currentTarget._AttributesDefaults._DwellTime.Min,
-                                            (int)currentTarget._AttributesDefaults._DwellTime.Max);
-            this._DestinationCounter = myCount;
+            this._DestinationCounter = _AgentRandom.Next((int)currentTarget._AttributesDefaults._DwellTime.Min,
+                                                         (int)currentTarget._AttributesDefaults._DwellTime.Max);
             this._CurrentBranchIndex++;
             this._CurrentItemIndex = 0;
             this._Status = "AT_DESTINATION";

@@ -129,8 +129,7 @@ namespace HIVE.CustomObjectClasses
                         {
                             foreach (double t in divParams)
                             {
-                                Point3d tempPt = currentPath.PointAt(t);
-                                fullPath.Add(tempPt);
+                                fullPath.Add(currentPath.PointAt(t));
                             }
                         }
                     }

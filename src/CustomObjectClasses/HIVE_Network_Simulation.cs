@@ -193,13 +193,12 @@ namespace HIVE.CustomObjectClasses
         internal void ActivateNewAgentInstance(Dictionary<Point3d, List<HIVE_Network_AgentInstance>> allAgentInstances, List<HIVE_Network_AgentInstance> activeAgentInstances, List<HIVE_Network_AgentInstance> simulationAgentInstances, int iteration, out bool agentsLeft)
         {
             agentsLeft = false;
-            var myNum = (iteration) / (_SimulationDefaults._NewAgentsDelayTime);
+            var agentIndex = (iteration) / (_SimulationDefaults._NewAgentsDelayTime);
 
             foreach (var item in allAgentInstances)
             {
-                var start = item.Key;
                 var agents = item.Value;
-                if (myNum >= 0 && myNum< agents.Count)
+                if (agentIndex >= 0 && agentIndex< agents.Count)
                 {
                     agentsLeft = true;
                 }
@@ -211,12 +210,12 @@ namespace HIVE.CustomObjectClasses
                 if (iteration % _SimulationDefaults._NewAgentsDelayTime == 0)
                 {
 
-                    var x = agents[myNum];
-                    x._StartIteration = iteration;
-                    activeAgentInstances.Add(x);
+                    var agent = agents[agentIndex];
+                    agent._StartIteration = iteration;
+                    activeAgentInstances.Add(agent);
 
                     // Form master list for the simulation
-                    simulationAgentInstances.Add(x);
+                    simulationAgentInstances.Add(agent);
 
                 }
             }
@@ -268,8 +267,7 @@ namespace HIVE.CustomObjectClasses
 
             for (int i = 0; i < curves.Count; i++)
             {
-                Color c = GetColorDiscrete((curves[i]._AgentCount), (int)_SimulationDefaults._Display_MinMaxRange.T0, (int)_SimulationDefaults._Display_MinMaxRange.T1, colorPalette);
-                curves[i]._Color = c;
+                curves[i]._Color = GetColorDiscrete((curves[i]._AgentCount), (int)_SimulationDefaults._Display_MinMaxRange.T0, (int)_SimulationDefaults._Display_MinMaxRange.T1, colorPalette);
                 coloredCurves.Add(curves[i]);
             }
             return coloredCurves;
@@ -287,8 +285,7 @@ namespace HIVE.CustomObjectClasses
 
         internal HIVE_Network_Simulation Duplicate(List<Color> _HIVEColors)
         {
-            Dictionary<Point3d, List<HIVE_Network_AgentInstance>> tempDict = new Dictionary<Point3d, List<HIVE_Network_AgentInstance>>();
-            Dictionary<Point3d, List<HIVE_Network_AgentInstance>> myDict = new Dictionary<Point3d, List<HIVE_Network_AgentInstance>>();
+            Dictionary<Point3d, List<HIVE_Network_AgentInstance>> duplicatedAgentInstances = new Dictionary<Point3d, List<HIVE_Network_AgentInstance>>();
 
             foreach (var startPt in this._AgentInstances.Keys)
             {
@@ -296,32 +293,31 @@ namespace HIVE.CustomObjectClasses
 
                 for (int i = 0; i < this._AgentInstances[startPt].Count; i++)
                 {
-                    HIVE_Network_AgentInstance og = this._AgentInstances[startPt][i];
-                    HIVE_Network_AgentInstance cp = new HIVE_Network_AgentInstance
+                    HIVE_Network_AgentInstance original = this._AgentInstances[startPt][i];
+                    HIVE_Network_AgentInstance copy = new HIVE_Network_AgentInstance
                     {
-                        _AgentType = og._AgentType,
-                        _ID = og._ID,
-                        _Guid = og._Guid,
-                        _Gate = new HIVE_Network_Program(og._Gate),
-                        _Targets = new List<HIVE_Network_Program>(og._Targets),
-                        _JourneyLength = og._JourneyLength,
+                        _AgentType = original._AgentType,
+                        _ID = original._ID,
+                        _Guid = original._Guid,
+                        _Gate = new HIVE_Network_Program(original._Gate),
+                        _Targets = new List<HIVE_Network_Program>(original._Targets),
+                        _JourneyLength = original._JourneyLength,
 
-                        _Age = og._Age,
-                        _Sociability = og._Sociability,
-                        _BaseVelocity = og._BaseVelocity,
-                        _PersonalSpace = og._PersonalSpace,
+                        _Age = original._Age,
+                        _Sociability = original._Sociability,
+                        _BaseVelocity = original._BaseVelocity,
+                        _PersonalSpace = original._PersonalSpace,
 
-                        _CurrentLocation = new Point3d(og._CurrentLocation),
-                        _Path = new DataTree<Point3d>(og._Path),
-                        _Status = og._Status,
+                        _CurrentLocation = new Point3d(original._CurrentLocation),
+                        _Path = new DataTree<Point3d>(original._Path),
+                        _Status = original._Status,
 
-                        _AgentSeed = og._AgentSeed,                       // Copy existing computed seed
-                        _AgentRandom = new Random(og._AgentSeed)          // Recreate random object using same seed
+                        _AgentSeed = original._AgentSeed,                       // Copy existing computed seed
+                        _AgentRandom = new Random(original._AgentSeed)          // Recreate random object using same seed
                     };
-                    tempList.Add(cp);
+                    tempList.Add(copy);
                 }
-                tempDict.Add(startPt, tempList);
-                myDict = tempDict;
+                duplicatedAgentInstances.Add(startPt, tempList);
             }
 
             HIVE_Network_Environment environment = new HIVE_Network_Environment
@@ -341,9 +337,7 @@ namespace HIVE.CustomObjectClasses
             }
 
 
-            HIVE_Network_Simulation simulation = new HIVE_Network_Simulation(this._PathNetwork, myDict, environment, this._Programs, this._Seed, this._SimulationDefaults);
-
-            return simulation;
+            return new HIVE_Network_Simulation(this._PathNetwork, duplicatedAgentInstances, environment, this._Programs, this._Seed, this._SimulationDefaults);
         }
 
         // Overrides

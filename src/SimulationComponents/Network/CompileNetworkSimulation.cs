@@ -198,8 +198,7 @@ namespace HIVE.SimulationComponents.Network
             {
                 var rnd = new Random(seed + 11 * i);
                 var prog = programs[i];
-                double sociability = prog._SociabilityDomain.ParameterAt(rnd.NextDouble());
-                prog._Sociability = sociability;
+                prog._Sociability = prog._SociabilityDomain.ParameterAt(rnd.NextDouble());
             });
 
             environment._Programs = programs;
@@ -225,9 +224,8 @@ namespace HIVE.SimulationComponents.Network
             }
 
             var temp_CheckedCurves = Algorithms.CheckForNulls(allSplitCurves);
-            var temp_finalCurves = Algorithms.CheckForDuplicates(temp_CheckedCurves);
 
-            environment._InputNetworkCurves = temp_finalCurves;
+            environment._InputNetworkCurves = Algorithms.CheckForDuplicates(temp_CheckedCurves);
 
             environment._DiscretizedNetworkCurves = environment.DiscretizeCurves(defaults._Display_CurveDiscretization);
             var displayCurveList = new List<HIVE_Network_Curve>();
@@ -235,8 +233,7 @@ namespace HIVE.SimulationComponents.Network
             {
                 if (crv != null && crv.IsValid)
                 {
-                    HIVE_Network_Curve hkCurve = new HIVE_Network_Curve(crv, 0, _HIVEColors[0]);
-                    displayCurveList.Add(hkCurve);
+                    displayCurveList.Add(new HIVE_Network_Curve(crv, 0, _HIVEColors[0]));
                 }
             }
             environment._CurveList = displayCurveList;
@@ -274,18 +271,17 @@ namespace HIVE.SimulationComponents.Network
 
                     // calculate the path entire path
                     var startPoint = agentInstance._Gate._Location;
-                    for (int p = 0; p < agentInstance._Targets.Count; p++)
+                    for (int targetIndex = 0; targetIndex < agentInstance._Targets.Count; targetIndex++)
                     {
-                        var endPoint = agentInstance._Targets[p]._Location;
-                        Tuple<Point3d, Point3d> pathTuple = new Tuple<Point3d, Point3d>(startPoint, endPoint);
+                        var endPoint = agentInstance._Targets[targetIndex]._Location;
                         //department path is calculated here            
                         var path = pathNetwork.DijkstraShortestPath(startPoint, endPoint);
                         var pathPoints = path.Select(p => p.Item2).Prepend(startPoint).ToList();
                         var fullPath = HIVE_Network_Environment.CalculateFullPath(agentInstance, pathPoints);
 
-                        for (int st = 0; st < fullPath.Count; st++)
+                        for (int pointIndex = 0; pointIndex < fullPath.Count; pointIndex++)
                         {
-                            agentInstance._Path.Add(fullPath[st], new GH_Path(p));
+                            agentInstance._Path.Add(fullPath[pointIndex], new GH_Path(targetIndex));
                         }
                         // set the next agents program gate as the current agents target
                         startPoint = endPoint;

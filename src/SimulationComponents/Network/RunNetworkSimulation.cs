@@ -50,7 +50,7 @@ namespace HIVE.SimulationComponents.Network
         List<Point3d> _MovingAgents = new List<Point3d>();
         List<Point3d> _SocializingAgents = new List<Point3d>();
         List<Point3d> _DestinationAgents = new List<Point3d>();
-        List<Point3d> _NewAgentsList = new List<Point3d>();
+        List<Point3d> _AgentLocations = new List<Point3d>();
         bool _ActiveAgents = true;
         bool _AgentsLeft = true;
 
@@ -77,9 +77,9 @@ namespace HIVE.SimulationComponents.Network
             {
                 if (_Simulation._Instantiated)
                 {
-                    var x = _Simulation._Environment._BoundingBox;
-                    x.Inflate(x.Diagonal.Length * 0.1);
-                    return x;
+                    var clippingBox = _Simulation._Environment._BoundingBox;
+                    clippingBox.Inflate(clippingBox.Diagonal.Length * 0.1);
+                    return clippingBox;
                 }
 
                 else
@@ -219,10 +219,10 @@ namespace HIVE.SimulationComponents.Network
 
                             _Simulation.LogSimulation(_ActiveAgentInstances, out _MovingAgents, out _SocializingAgents, out _DestinationAgents);
 
-                            _NewAgentsList.Clear();
-                            _NewAgentsList.AddRange(_MovingAgents);
-                            _NewAgentsList.AddRange(_SocializingAgents);
-                            _NewAgentsList.AddRange(_DestinationAgents);
+                            _AgentLocations.Clear();
+                            _AgentLocations.AddRange(_MovingAgents);
+                            _AgentLocations.AddRange(_SocializingAgents);
+                            _AgentLocations.AddRange(_DestinationAgents);
 
                             _Logger.Log($"Moving Agents: {_MovingAgents.Count}, Socializing Agents: {_SocializingAgents.Count}, Destination Agents: {_DestinationAgents.Count}", "DEBUG");
 
@@ -238,9 +238,9 @@ namespace HIVE.SimulationComponents.Network
                             else { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "GH Document Not Identified"); return; }
                         }
 
-                        if (_NewAgentsList.Count > 0)
+                        if (_AgentLocations.Count > 0)
                         {
-                            _Simulation._Environment._CurveList = _Simulation.GetSimulationColorsDiscrete(_Simulation._Environment._CurveList, _NewAgentsList, _HIVEColors, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
+                            _Simulation._Environment._CurveList = _Simulation.GetSimulationColorsDiscrete(_Simulation._Environment._CurveList, _AgentLocations, _HIVEColors, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
                         }
                     }
 
@@ -278,9 +278,9 @@ namespace HIVE.SimulationComponents.Network
 
                             _Simulation.LogSimulation(_ActiveAgentInstances, out _MovingAgents, out _SocializingAgents, out _DestinationAgents);
 
-                            _NewAgentsList.AddRange(_MovingAgents);
-                            _NewAgentsList.AddRange(_SocializingAgents);
-                            _NewAgentsList.AddRange(_DestinationAgents);
+                            _AgentLocations.AddRange(_MovingAgents);
+                            _AgentLocations.AddRange(_SocializingAgents);
+                            _AgentLocations.AddRange(_DestinationAgents);
 
                             _Recorder.CaptureFrame(_Iteration);
 
@@ -291,9 +291,9 @@ namespace HIVE.SimulationComponents.Network
                             if (!_ActiveAgents && !_AgentsLeft) { break; }
                         }
 
-                        if (_NewAgentsList.Count > 0)
+                        if (_AgentLocations.Count > 0)
                         {
-                            _Simulation._Environment._CurveList = _Simulation.GetSimulationColorsDiscrete(_Simulation._Environment._CurveList, _NewAgentsList, _HIVEColors, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
+                            _Simulation._Environment._CurveList = _Simulation.GetSimulationColorsDiscrete(_Simulation._Environment._CurveList, _AgentLocations, _HIVEColors, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
                         }
                     }
                 }
@@ -393,7 +393,7 @@ namespace HIVE.SimulationComponents.Network
             _MovingAgents.Clear();
             _SocializingAgents.Clear();
             _DestinationAgents.Clear();
-            _NewAgentsList.Clear();
+            _AgentLocations.Clear();
             _Play = true;
         }
         protected void OpenNetworkVisibilitySettings()
@@ -406,14 +406,14 @@ namespace HIVE.SimulationComponents.Network
             movingColorPicker.ValueChanged += (sender, e) => _MovingAgentColor = ConvertEtoColortoSystemColor(movingColorPicker.Value);
 
             // Socializing Agent Color
-            var egoAgentOnLBL = _EtoFormsUI.CreateEtoLabel("Socializing Agent Color");
+            var socializingAgentOnLBL = _EtoFormsUI.CreateEtoLabel("Socializing Agent Color");
             ColorPicker socializingColorPicker = _EtoFormsUI.CreateEtoColorPicker(_SocializingAgentColor);
             socializingColorPicker.ValueChanged += (sender, e) => _SocializingAgentColor = ConvertEtoColortoSystemColor(socializingColorPicker.Value);
 
             // At Destination Agent Color
             var destinationAgentOnLBL = _EtoFormsUI.CreateEtoLabel("At Program Agent Color");
-            var destinationgColorPicker = _EtoFormsUI.CreateEtoColorPicker(_DestinationAgentColor);
-            destinationgColorPicker.ValueChanged += (sender, e) => _DestinationAgentColor = ConvertEtoColortoSystemColor(destinationgColorPicker.Value);
+            var destinationColorPicker = _EtoFormsUI.CreateEtoColorPicker(_DestinationAgentColor);
+            destinationColorPicker.ValueChanged += (sender, e) => _DestinationAgentColor = ConvertEtoColortoSystemColor(destinationColorPicker.Value);
 
             // Agent Size
             var agentSizeLBL = _EtoFormsUI.CreateEtoLabel("Agent Size");
@@ -428,8 +428,8 @@ namespace HIVE.SimulationComponents.Network
                 Rows =
         {
             new TableRow(new TableCell { ScaleWidth = true }, moveAgentOnLBL, movingColorPicker, new TableCell { ScaleWidth = true }),
-            new TableRow(new TableCell { ScaleWidth = true }, egoAgentOnLBL, socializingColorPicker, new TableCell { ScaleWidth = true }),
-            new TableRow(new TableCell { ScaleWidth = true }, destinationAgentOnLBL, destinationgColorPicker, new TableCell { ScaleWidth = true }),
+            new TableRow(new TableCell { ScaleWidth = true }, socializingAgentOnLBL, socializingColorPicker, new TableCell { ScaleWidth = true }),
+            new TableRow(new TableCell { ScaleWidth = true }, destinationAgentOnLBL, destinationColorPicker, new TableCell { ScaleWidth = true }),
             new TableRow(new TableCell { ScaleWidth = true }, agentSizeLBL, agentSizeStepper, new TableCell { ScaleWidth = true })
         }
             };
