@@ -44,7 +44,7 @@ namespace HIVE.Auxillary
         private List<Tuple<string, Type>> _SavedFieldList = new List<Tuple<string, Type>>();
         private List<Tuple<string, Type>> _CurrentFieldList = new List<Tuple<string, Type>>();
 
-        private string _Ignore_OutputName = "HIVE Element";
+        private string _IgnoreOutputName = "HIVE Element";
         private string _IgnoreComponentName = "DynamicDeconstructor";
 
         public DynamicConstructor() : base("H.I.V.E. Defaults Override", "H.I.V.E. Defaults Overrid",
@@ -144,7 +144,7 @@ namespace HIVE.Auxillary
 
             if (Params.Output[_OutgoingDataIndex].Recipients.Count < 1) { AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Please connect the output of this component to the input of another component's defaults to override them"); return; }
 
-            string outputName = FindOutputSourceName(_Ignore_OutputName);
+            string outputName = FindOutputSourceName(_IgnoreOutputName);
             if (outputName == null) return;
             string componentName = GetAttachedComponentName(_IgnoreComponentName);
             if (componentName == null) return;
@@ -259,14 +259,14 @@ namespace HIVE.Auxillary
             _Logger.Log("found recipients", "DEBUG");
             for (int i = 0; i < Params.Output[_OutgoingDataIndex].Recipients.Count; i++)
             {
-                string parsString = Params.Output[_OutgoingDataIndex].Recipients[i].Name;
-                _Logger.Log($"Recipient Name: {parsString}", "DEBUG");
-                if (nameToConnect == "" && parsString != ignoreName)
+                string recipientName = Params.Output[_OutgoingDataIndex].Recipients[i].Name;
+                _Logger.Log($"Recipient Name: {recipientName}", "DEBUG");
+                if (nameToConnect == "" && recipientName != ignoreName)
                 {
-                    nameToConnect = parsString;
+                    nameToConnect = recipientName;
                     continue;
                 }
-                else if (nameToConnect != parsString && parsString != ignoreName)
+                else if (nameToConnect != recipientName && recipientName != ignoreName)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The output of this component is connected to two or more unique inputs. Please ensure that all connections carry the same name. Otherwise, the output data of this component may be incorrect.");
                     return null;
@@ -290,15 +290,15 @@ namespace HIVE.Auxillary
 
                 if (Params.Output[_OutgoingDataIndex].Recipients[i].Attributes?.GetTopLevel.DocObject is IGH_Component foundComponent)
                 {
-                    string parsString = foundComponent.GetType().Name;
-                    _Logger.Log($"Connected Component Class Name: {parsString}", "DEBUG");
+                    string connectedClassName = foundComponent.GetType().Name;
+                    _Logger.Log($"Connected Component Class Name: {connectedClassName}", "DEBUG");
 
-                    if (componentName == "" && parsString != ignoreName)
+                    if (componentName == "" && connectedClassName != ignoreName)
                     {
-                        componentName = parsString;
+                        componentName = connectedClassName;
                         continue;
                     }
-                    else if (componentName != parsString && parsString != ignoreName)
+                    else if (componentName != connectedClassName && connectedClassName != ignoreName)
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The output of this component is connected to two or more components which are not the same type. Please ensure that all connected components are from the same simulation. Otherwise, the output data of this component may be incorrect.");
                         return null;
@@ -409,7 +409,6 @@ namespace HIVE.Auxillary
             for (int i = 0; i < Params.Input.Count; i++)
             {
                 string name = _CurrentFieldList[i].Item1;
-                Type type = _CurrentFieldList[i].Item2;
 
 
                 Params.Input[i].Name = name ?? "";

@@ -91,9 +91,9 @@ namespace HIVE.Auxillary
                     {
                         var tup = branch[j];
 
-                        var rawOut = DeconstructorClass.ConvertOutput(tup.Item2, _Logger, out string error1);
+                        var rawOut = DeconstructorClass.ConvertOutput(tup.Item2, _Logger, out string conversionError);
 
-                        if (error1 != null) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, error1); return; }
+                        if (conversionError != null) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, conversionError); return; }
                         if (rawOut == null || rawOut.AllData().Count == 0) { idx++; continue; }
 
                         for (int i = 0; i < rawOut.Branches.Count; i++)

@@ -171,23 +171,19 @@ namespace HIVE.CustomObjectClasses
             //Casts
             if (inputData is GH_Number number && targetType == typeof(double))
             {
-                var result = ConversionsClass.ConvertGHNumbertoDouble(number);
-                return result;
+                return ConversionsClass.ConvertGHNumbertoDouble(number);
             }
             else if (inputData is GH_Number number1 && targetType == typeof(int))
             {
-                var result = ConversionsClass.ConvertGHNumbertoInt(number1);
-                return result;
+                return ConversionsClass.ConvertGHNumbertoInt(number1);
             }
             else if (inputData is GH_Integer integer)
             {
-                var result = ConversionsClass.ConvertGHInttoInt(integer);
-                return result;
+                return ConversionsClass.ConvertGHInttoInt(integer);
             }
             else if (inputData is GH_Interval ghInterval)
             {
-                var result = ConversionsClass.ConvertGHIntervaltoInterval(ghInterval);
-                return result;
+                return ConversionsClass.ConvertGHIntervaltoInterval(ghInterval);
             }
             else
             {

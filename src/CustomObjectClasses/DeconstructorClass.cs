@@ -229,9 +229,8 @@ namespace HIVE.CustomObjectClasses
             foreach (var path in curveTree.Paths)
             {
                 var branch = curveTree.Branch(path);
-                foreach (var item in branch)
+                foreach (Curve curve in branch)
                 {
-                    Curve curve = item;
                     if (curve != null)
                     {
                         convertedTree.Add(curve, path);
@@ -245,9 +244,8 @@ namespace HIVE.CustomObjectClasses
             foreach (var path in pointTree.Paths)
             {
                 var branch = pointTree.Branch(path);
-                foreach (var item in branch)
+                foreach (Point3d point in branch)
                 {
-                    Point3d point = item;
                     if (point != Point3d.Unset)
                     {
                         convertedTree.Add(point, path);
@@ -261,9 +259,8 @@ namespace HIVE.CustomObjectClasses
             foreach (var path in stringTree.Paths)
             {
                 var branch = stringTree.Branch(path);
-                foreach (var item in branch)
+                foreach (string strItem in branch)
                 {
-                    string strItem = item;
                     if (strItem != null)
                     {
                         convertedTree.Add(strItem, path);
@@ -279,8 +276,7 @@ namespace HIVE.CustomObjectClasses
                 var branch = intTree.Branch(path);
                 foreach (var item in branch)
                 {
-                    int numItem = item; 
-                    convertedTree.Add(numItem, path);
+                    convertedTree.Add(item, path);
                 }
             }
         }
@@ -292,8 +288,7 @@ namespace HIVE.CustomObjectClasses
                 var branch = doubleTree.Branch(path);
                 foreach (var item in branch)
                 {
-                    double doubleItem = item;
-                    convertedTree.Add(doubleItem, path);
+                    convertedTree.Add(item, path);
                 }
             }
         }
@@ -305,8 +300,7 @@ namespace HIVE.CustomObjectClasses
                 var branch = intervalTree.Branch(path);
                 foreach (var item in branch)
                 {
-                    Interval interval = item;
-                    convertedTree.Add(interval, path);
+                    convertedTree.Add(item, path);
                 }
             }
         }

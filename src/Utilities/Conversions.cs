@@ -15,8 +15,7 @@ namespace HIVE.Utilities
         /// <returns>A double representing the value of the Grasshopper Number.</returns>
         internal static double ConvertGHNumbertoDouble(GH_Number num)
         {
-            double extractedValue = num.Value;
-            return extractedValue;
+            return num.Value;
         }
 
         /// <summary>
@@ -26,9 +25,7 @@ namespace HIVE.Utilities
         /// <returns>An int representing the value of the Grasshopper Number.</returns>
         internal static int ConvertGHNumbertoInt(GH_Number num)
         {
-            double extractedValue = num.Value;
-            int newValue = (int)extractedValue;
-            return newValue;
+            return (int)num.Value;
         }
 
         /// <summary>
@@ -38,8 +35,7 @@ namespace HIVE.Utilities
         /// <returns>An int representing the value of the Grasshopper Integer.</returns>
         internal static int ConvertGHInttoInt(GH_Integer integer)
         {
-            int extractedValue = integer.Value;
-            return extractedValue;
+            return integer.Value;
         }
 
         /// <summary>
@@ -49,8 +45,7 @@ namespace HIVE.Utilities
         /// <returns>A Rhino Geometry Interval representing the value of the Grasshopper Interval.</returns>
         internal static Interval ConvertGHIntervaltoInterval(GH_Interval ghInterval)
         {
-            Interval extractedValue = ghInterval.Value;
-            return extractedValue;
+            return ghInterval.Value;
         }
     }
 }
