@@ -161,9 +161,7 @@ namespace HIVE.Templates
             int green = color.Gb;
             int blue = color.Bb;
 
-            System.Drawing.Color systemColor = System.Drawing.Color.FromArgb(alpha, red, green, blue);
-
-            return systemColor;
+            return System.Drawing.Color.FromArgb(alpha, red, green, blue);
         }
         #endregion
 

@@ -20,13 +20,13 @@ namespace HIVE.Utilities
 
     internal class Button_GUIAttributes : GH_ComponentAttributes
     {
-        internal Button_GUIAttributes(GH_Component owner, List<string> buttonText, List<Action> clickHandle, Action playAction, Action pauseButton, Action stepButton) : base(owner)
+        internal Button_GUIAttributes(GH_Component owner, List<string> buttonText, List<Action> clickHandle, Action playAction, Action pauseAction, Action stepAction) : base(owner)
         {
             _ButtonText = buttonText;
             _ButtonAction = clickHandle;
             _PlayAction = playAction;
-            _PauseAction = pauseButton;
-            _StepAction = stepButton;
+            _PauseAction = pauseAction;
+            _StepAction = stepAction;
             for (int i = 0; i < buttonText.Count; i++)
             {
                 _MouseDown.Add(false);
@@ -126,8 +126,8 @@ namespace HIVE.Utilities
                 using var controlPlayPen = new Pen(_PlayMouseDown ? borderClickColour : playBorder, 0.5f);
                 graphics.DrawPath(controlPlayPen, controlPlayPath);
 
-                var triangles = Color.White;
-                using var brushTriangles = new SolidBrush(triangles);
+                var iconColour = Color.White;
+                using var brushTriangles = new SolidBrush(iconColour);
                 var trianglePoint = new PointF(_PlayControlBounds.Left + 7, _PlayControlBounds.Top + 5);
                 var trianglePoint2 = new PointF(_PlayControlBounds.Left + 7, _PlayControlBounds.Bottom - 5);
                 var trianglePoint3 = new PointF(_PlayControlBounds.Right - 4, (_PlayControlBounds.Top + _PlayControlBounds.Bottom) / 2);
@@ -149,7 +149,7 @@ namespace HIVE.Utilities
                 var rectangle2 = new RectangleF(_PauseControlBounds.Right - 1 - 7, (_PauseControlBounds.Top + _PauseControlBounds.Bottom) / 2 - 5, 2, 10);
                 using var path1 = RoundedRect(rectangle1, 1);
                 using var path2 = RoundedRect(rectangle2, 1);
-                using Brush brush = new SolidBrush(triangles);
+                using Brush brush = new SolidBrush(iconColour);
                 graphics.FillPath(brush, path1);
                 graphics.FillPath(brush, path2);
 
@@ -181,23 +181,21 @@ namespace HIVE.Utilities
                     using var highlightBrush = new SolidBrush(Color.FromArgb(_MouseDown[i] ? 0 : _MouseOver[i] ? 40 : 60, 255, 255, 255));
                     graphics.FillPath(highlightBrush, topHighlight);
 
-                    GH_Component runSimulation = _Owner;
-                    string displayText = runSimulation switch
+                    string displayText = _Owner switch
                     {
                         RunPhysicsSimulation PhysicsSim when i == 0 => PhysicsSim._Mode ? "Step-Solver Mode" : "Zombie-Solver Mode",
                         Simulation.CA.RunCASimulation CASim when i == 0 => CASim._Mode ? "Step-Solver Mode" : "Zombie-Solver Mode",
-                        HIVE.SimulationComponents.Network.RunNetworkSimulation NetworkcASim when i == 0 => NetworkcASim._Mode ? "Step-Solver Mode" : "Zombie-Solver Mode",
+                        HIVE.SimulationComponents.Network.RunNetworkSimulation NetworkSim when i == 0 => NetworkSim._Mode ? "Step-Solver Mode" : "Zombie-Solver Mode",
                         _ => _ButtonText[i]
                     };
 
                     graphics.DrawString(displayText, annotationFont, ButtonColours.AnnotationTextBright, _ButtonBounds[i],
                         GH_TextRenderingConstants.CenterCenter);
                 }
-                GH_Component simulationComponent = _Owner;
                 string iterationText;
                 string activeAgentsText;
 
-                switch (simulationComponent)
+                switch (_Owner)
                 {
                     case RunPhysicsSimulation Sim:
                         iterationText = "Iteration: " + Sim._Iteration + "/" + Sim._MaxIterations;
@@ -447,7 +445,7 @@ namespace HIVE.Utilities
         internal static Brush AnnotationTextBright => Brushes.White;
 
 
-        internal static readonly Brush ClickedButtonColour = new SolidBrush(WhiteOverlay(Primary, 0.32));
+        internal static readonly Brush ClickedButtonColour = new SolidBrush(Primary_light);
 
         internal static readonly Brush HoverButtonColour = new SolidBrush(Overlay(Primary, Color.Black, 0.04));
 

@@ -93,8 +93,8 @@ namespace HIVE.Simulation.CA
                 buttonText: new List<string>() { _ModeText, "Visibility Settings" },
                 clickHandle: new List<Action>() { ToggleMode, OpenVisibilitySettings },
                 playAction: PlaySimulation,
-                pauseButton: PauseSimulation,
-                stepButton: StepSimulation
+                pauseAction: PauseSimulation,
+                stepAction: StepSimulation
             );
         }
 
